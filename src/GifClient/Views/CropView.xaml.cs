@@ -1,0 +1,278 @@
+using System;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using GifClient.CropServices;
+using GifClient.Ext;
+using GifClient.ViewModels;
+using Point = System.Windows.Point;
+
+namespace GifClient.Views
+{
+    /// <summary>
+    /// CropView.xaml 的交互逻辑
+    /// </summary>
+    public partial class CropView : UserControl
+    {
+        private readonly CropViewModel ViewModel;
+        public CropView()
+        {
+            InitializeComponent();
+            ViewModel = (DataContext as CropViewModel)!;
+
+            vbox.SizeChanged += Vbox_SizeChanged;
+
+            Loaded += (s, e) =>
+            {
+                if (ViewModel.Resolution == 0)
+                {
+                    ViewModel.Resolution = VisualTreeHelper.GetDpi(this).PixelsPerInchY;
+                }
+                CropService = null!;
+            };
+        }
+        public CropService CropService { get; private set; }
+
+        private void RootGrid_OnMouseLeftButtonDown(object? sender, MouseButtonEventArgs e)
+        {
+            CropService?.Adorner.RaiseEvent(e);
+        }
+
+        private void RootGrid_MouseLeftButtonUp(object? sender, MouseButtonEventArgs e)
+        {
+            CropService?.Adorner.RaiseEvent(e);
+        }
+        private void Vbox_SizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            double z = vbox.GetScaleFactor();
+            if (z > 0)
+            {
+                var ff = z / zoom;
+                zoom = z;
+                var r = rec.Rect;
+                if (!r.IsEmpty)
+                {
+                    r.X *= ff;
+                    r.Y *= ff;
+                    r.Width *= ff;
+                    r.Height *= ff;
+                    CropService?.InitArea(r);
+                }
+            }
+        }
+
+        private static double zoom = double.NaN;
+        private void GetRect(Rect rect)
+        {
+            if (zoom > 0)
+            {
+                rec.Rect = rect;
+
+                int w = Convert.ToInt32(rect.Width / zoom * ViewModel.Sz);
+                int h = Convert.ToInt32(rect.Height / zoom * ViewModel.Sz);
+                int x = Convert.ToInt32(rect.Left / zoom * ViewModel.Sz);
+                int y = Convert.ToInt32(rect.Top / zoom * ViewModel.Sz);
+                rw.Text = w.ToString();
+                rh.Text = h.ToString();
+                ViewModel.Rect = new System.Windows.Int32Rect(x, y, w, h);
+            }
+        }
+        private string ow;
+        private string oh;
+
+        private void img_AnimationLoaded(object sender, RoutedEventArgs e)
+        {
+            if (CropService == null)
+            {
+                CropService = new CropService(lg, GetRect);
+            }
+
+            _ = Task.Run(async () =>
+            {
+                bool b = true;
+                do
+                {
+                    b = Application.Current.Dispatcher.Invoke(() => this.img.ActualWidth == 0);
+                    await Task.Delay(30);
+                } while (b);
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    Rect r;
+                    if (ViewModel.Rect.IsEmpty)
+                    {
+                        r = new Rect(lg.ActualWidth * 0.2,
+                        lg.ActualHeight * 0.2,
+                        lg.ActualWidth * 0.6,
+                        lg.ActualHeight * 0.6);
+                    }
+                    else
+                    {
+                        r = rec.Rect;
+                    }
+
+
+                    CropService.InitArea(r);
+                    ring.Visibility = Visibility.Hidden;
+                });
+            });
+        }
+
+        private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (CropService == null)
+            {
+                return;
+            }
+            string tag = (e.AddedItems[0] as ComboBoxItem).Tag.ToString();
+            if (tag == "0")
+            {
+                CropService?.SetRatio(0, 0);
+            }
+            else
+            {
+                string[] s = tag.Split(':');
+                CropService?.SetRatio(Convert.ToInt32(s[0]), Convert.ToInt32(s[1]));
+                double d = Convert.ToInt32(s[0]) / Convert.ToDouble(s[1]);
+                Rect r = CropService.GetCroppedArea().CroppedRectAbsolute;
+                double w = r.Width;
+                double h = w / d;
+                if (h > r.Height)
+                {
+                    h = r.Height;
+                    w = h * d;
+                }
+                r.Size = new Size(w, h);
+                CropService?.InitArea(r);
+            }
+        }
+
+        private void rw_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            TextBox box = sender as TextBox;
+
+            Regex regex = new Regex(@"[^\d]");
+            string ts = regex.Replace(box.Text, "");
+            if (ts != box.Text)
+            {
+                box.Text = ts;
+                box.Select(box.Text.Length, 0);
+                return;
+            }
+
+            if (ow == box.Text)
+            {
+                return;
+            }
+
+            double maxw = img.ActualWidth;
+            double min_x = ViewModel.Rect.X;
+            double maxh = img.ActualHeight;
+            double min_y = ViewModel.Rect.Y;
+
+            string tag = (cobRatio.SelectedItem as ComboBoxItem).Tag.ToString()!;
+            double vl = 1;
+            if (!string.IsNullOrWhiteSpace(box.Text))
+            {
+                vl = Convert.ToDouble(box.Text);
+            }
+            Rect r = rec.Rect;
+            if (tag == "0")
+            {
+                if (min_x + vl > maxw)
+                {
+                    box.Text = ow;
+                    box.Select(box.Text.Length, 0);
+                    return;
+                }
+                r.Width = vl * zoom;
+            }
+            else
+            {
+                string[] s = tag.Split(':');
+                double lv = Convert.ToInt32(s[0]) / Convert.ToDouble(s[1]);
+                double _h = vl / lv;
+                if (min_y + _h > maxh)
+                {
+                    box.Text = ow;
+                    box.Select(box.Text.Length, 0);
+                    return;
+                }
+                rh.Text = Convert.ToInt32(_h).ToString();
+
+                r.Width = vl * zoom;
+                r.Height = _h * zoom;
+            }
+            ow = box.Text;
+
+            CropService?.InitArea(r);
+        }
+
+        private void rh_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            TextBox box = sender as TextBox;
+
+            Regex regex = new Regex(@"[^\d]");
+            string ts = regex.Replace(box.Text, "");
+            if (ts != box.Text)
+            {
+                box.Text = ts;
+                box.Select(box.Text.Length, 0);
+                return;
+            }
+            if (oh == box.Text)
+            {
+                return;
+            }
+            double maxw = img.ActualWidth;
+            double min_x = ViewModel.Rect.X;
+            double maxh = img.ActualHeight;
+            double min_y = ViewModel.Rect.Y;
+
+            string tag = (cobRatio.SelectedItem as ComboBoxItem).Tag.ToString()!;
+            Rect r = rec.Rect;
+            double vl = 1;
+            if (!string.IsNullOrWhiteSpace(box.Text))
+            {
+                vl = Convert.ToDouble(box.Text);
+            }
+            if (tag == "0")
+            {
+                if (min_y + vl > maxh)
+                {
+                    box.Text = oh;
+                    box.Select(box.Text.Length, 0);
+                    return;
+                }
+                r.Height = vl * zoom;
+            }
+            else
+            {
+                string[] s = tag.Split(':');
+                double lv = Convert.ToInt32(s[0]) / Convert.ToDouble(s[1]);
+                double _w = vl * lv;
+                if (min_x + _w > maxw)
+                {
+                    box.Text = oh;
+                    box.Select(box.Text.Length, 0);
+                    return;
+                }
+                rw.Text = Convert.ToInt32(_w).ToString();
+
+                r.Height = vl * zoom;
+                r.Width = _w * zoom;
+            }
+            oh = box.Text;
+
+            CropService?.InitArea(r);
+        }
+
+        private void Button_Click(object sender, RoutedEventArgs e)
+        {
+            rec.Rect = Rect.Empty;
+            CropService?.Clear();
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using System.Diagnostics;
+using Instances;
+using MahApps.Metro.Controls.Dialogs;
+using Reactive.Bindings;
+using Reactive.Bindings.Extensions;
+
+namespace GifClient.ViewModels;
+
+public class AboutViewModel : ViewModelBase
+{
+    public Action CloseAction { get; set; }
+    public ReactiveCommand CloseCmd => new ReactiveCommand()
+        .WithSubscribe(() => CloseAction?.Invoke())
+        .AddTo(Disposables);
+
+    public ReactiveCommand<string> OpenUrlCmd =>
+        new ReactiveCommand<string>().WithSubscribe(s => { OpenUrl(s); }).AddTo(Disposables);
+
+    private void OpenUrl(string url)
+    {
+        if (string.IsNullOrWhiteSpace(url)) return;
+        try
+        {
+            using var p = Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+        }
+        catch (Exception)
+        {
+            // ignored
+        }
+    }
+}

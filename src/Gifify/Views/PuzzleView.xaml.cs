@@ -1,0 +1,108 @@
+using GifClient.Command;
+using GifClient.ViewModels;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+namespace GifClient.Views;
+
+/// <summary>
+/// PuzzleView.xaml 的交互逻辑
+/// </summary>
+public partial class PuzzleView : UserControl {
+    private readonly PuzzleViewModel vm;
+    public PuzzleView() {
+        InitializeComponent();
+        vm = DataContext as PuzzleViewModel;
+    }
+    private void btnLeft_Click(object sender, RoutedEventArgs e) {
+        var scrollViewer = (ScrollViewer)((Decorator)VisualTreeHelper.GetChild(list, 0)).Child;
+        scrollViewer.ScrollToHorizontalOffset(scrollViewer.HorizontalOffset - 65);
+    }
+
+    private void btnRight_Click(object sender, RoutedEventArgs e) {
+        var scrollViewer = (ScrollViewer)((Decorator)VisualTreeHelper.GetChild(list, 0)).Child;
+        scrollViewer.ScrollToHorizontalOffset(scrollViewer.HorizontalOffset + 65);
+    }
+
+
+    private void list_ScrollChanged(object sender, ScrollChangedEventArgs e) {
+        var scrollViewer = (ScrollViewer)((Decorator)VisualTreeHelper.GetChild(list, 0)).Child;
+        if (scrollViewer.HorizontalOffset == 0) {
+            btnLeft.IsEnabled = false;
+        }
+        else {
+            btnLeft.IsEnabled = true;
+        }
+        var bl = false;
+        var hov = scrollViewer.HorizontalOffset;
+        var vw = scrollViewer.ViewportWidth;
+        var ew = scrollViewer.ExtentWidth;
+        if (hov + vw == ew) {
+            bl = true;
+        }
+        else {
+            bl = false;
+        }
+        if (scrollViewer.VerticalScrollBarVisibility == ScrollBarVisibility.Disabled) {
+            bl = true;
+        }
+        if (bl) {
+            btnRight.IsEnabled = false;
+        }
+        else {
+            btnRight.IsEnabled = true;
+        }
+
+    }
+    private void ScrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e) {
+        if (e.ExtentWidthChange > 0 || e.ExtentHeightChange > 0) {
+            if (e.ExtentHeight > e.ViewportHeight) {
+                ssc.ScrollToVerticalOffset((e.ExtentHeight - e.ViewportHeight) / 2);
+            }
+            if (e.ExtentWidth > e.ViewportWidth) {
+                ssc.ScrollToHorizontalOffset((e.ExtentWidth - e.ViewportWidth) / 2);
+            }
+        }
+        else {
+            if (vboxct.ScaleX == 1) {
+                vboxtt.X = 0;
+                vboxtt.Y = 0;
+            }
+        }
+
+        if (e.VerticalChange != 0) {
+            var currOff = (e.ExtentHeight - e.ViewportHeight) / 2;
+            vboxtt.Y = -(e.VerticalOffset - currOff);
+        }
+        if (e.HorizontalChange != 0) {
+            var currOff = (e.ExtentWidth - e.ViewportWidth) / 2;
+            vboxtt.X = -(e.HorizontalOffset - currOff);
+        }
+    }
+
+    private void Button_Click(object sender, RoutedEventArgs e) {
+        vboxtt.X = 0;
+        vboxtt.Y = 0;
+        vboxct.ScaleX = 1;
+        vboxct.ScaleY = 1;
+        Task.Factory.StartNew(async () => {
+            await Task.Delay(100);
+            Application.Current.Dispatcher.Invoke(() => {
+                vboxtt.X = 0;
+                vboxtt.Y = 0;
+                vboxct.ScaleX = 1;
+                vboxct.ScaleY = 1;
+            });
+        }).Wait();
+    }
+
+    private void Grid_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e) {
+        if ((bool)e.NewValue) {
+            grid_data.Opacity = 0.01;
+        }
+        else {
+            grid_data.Opacity = 1;
+        }
+    }
+}
