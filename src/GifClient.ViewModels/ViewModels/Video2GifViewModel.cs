@@ -1,4 +1,3 @@
-using ColorPickerLib;
 using System;
 using System.Buffers;
 using System.Collections.Concurrent;

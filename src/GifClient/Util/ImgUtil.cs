@@ -1,4 +1,3 @@
-using GifClient.Event;
 using GifClient.Gif.Encoder;
 using GifClient.Model;
 using SkiaSharp;
@@ -96,7 +95,7 @@ namespace GifClient.Util
                     Angle = layer.Angle,
                     ZIndex = layer.ZIndex,
                     Img = layer.Logo,
-                    Rect = new SKRect(layer.X, layer.Y, layer.X + layer.W, layer.Y + layer.H)
+                    Rect = new SKRect((float)layer.X, (float)layer.Y, (float)(layer.X + layer.W), (float)(layer.Y + layer.H))
                 });
             }
             return frames;
@@ -114,7 +113,7 @@ namespace GifClient.Util
                     FontSize = layer.FontSize,
                     Text = layer.Text,
                     FontWeight = layer.FontWeight.ToOpenTypeWeight(),
-                    Rect = new SKRect(layer.X, layer.Y, layer.X + layer.W, layer.Y + layer.H),
+                    Rect = new SKRect((float)layer.X, (float)layer.Y, (float)(layer.X + layer.W), (float)(layer.Y + layer.H)),
                     Effects = layer.Effects,
                     Color=layer.Color.ToString()
                 };
@@ -126,7 +125,7 @@ namespace GifClient.Util
         {
             frames = CountMinFrames(frames, 4, false);
             float[] zf = new float[] { 1f, 1.15f, 1.3f,1.15F };
-            SKRect Rect = new SKRect(lay.X, lay.Y, lay.X + lay.W, lay.Y + lay.H);
+            SKRect Rect = new SKRect((float)lay.X, (float)lay.Y, (float)(lay.X + lay.W), (float)(lay.Y + lay.H));
             for (int i = 0; i < frames.Count; i++)
             {
                 Alay text = new Alay
@@ -154,7 +153,7 @@ namespace GifClient.Util
             if (shake < 3) shake = 3;
             int[] shakes = new int[] { 0, 0, -shake, 0, shake, 0, -shake, 0 };
             frames = CountMinFrames(frames, 4, false);
-            SKRect Rect = new SKRect(lay.X, lay.Y, lay.X + lay.W, lay.Y + lay.H);
+            SKRect Rect = new SKRect((float)lay.X, (float)lay.Y, (float)(lay.X + lay.W), (float)(lay.Y + lay.H));
             for (int i = 0; i < frames.Count; i++)
             {
                 int shk;
@@ -208,7 +207,7 @@ namespace GifClient.Util
         {
             bool[] isTwinkle = new bool[] { false, true, true, true, false };
             frames = CountMinFrames(frames, 5, false);
-            SKRect Rect = new SKRect(lay.X, lay.Y, lay.X + lay.W, lay.Y + lay.H);
+            SKRect Rect = new SKRect((float)lay.X, (float)lay.Y, (float)(lay.X + lay.W), (float)(lay.Y + lay.H));
             for (int i = 0; i < frames.Count; i++)
             {
                 Alay text = new Alay
@@ -230,7 +229,7 @@ namespace GifClient.Util
         static List<AFrame> TextLayGradients(List<AFrame> frames, GLayer lay)
         {
             frames = CountMinFrames(frames, 4, false);
-            SKRect Rect = new SKRect(lay.X, lay.Y, lay.X + lay.W, lay.Y + lay.H);
+            SKRect Rect = new SKRect((float)lay.X, (float)lay.Y, (float)(lay.X + lay.W), (float)(lay.Y + lay.H));
             for (int i = 0; i < frames.Count; i++)
             {
                 Alay text = new Alay
@@ -256,7 +255,7 @@ namespace GifClient.Util
         {
             frames = CountMinFrames(frames, lay.Text.Length* 2+2, false);
 
-            SKRect Rect = new SKRect(lay.X, lay.Y, lay.X + lay.W, lay.Y + lay.H);
+            SKRect Rect = new SKRect((float)lay.X, (float)lay.Y, (float)(lay.X + lay.W), (float)(lay.Y + lay.H));
             for (int i = 0; i < frames.Count; i += 2)
             {
                 Alay txt = new Alay
@@ -288,7 +287,7 @@ namespace GifClient.Util
         {
 
             frames = CountMinFrames(frames, lay.Text.Length, false);
-            SKRect Rect = new SKRect(lay.X, lay.Y, lay.X + lay.W, lay.Y + lay.H);
+            SKRect Rect = new SKRect((float)lay.X, (float)lay.Y, (float)(lay.X + lay.W), (float)(lay.Y + lay.H));
             for (int i = 0; i < frames.Count; i++)
             {
                 Alay text = new Alay

@@ -55,7 +55,7 @@ namespace GifClient.Util
             return ComputeMd5Hash(Key + sstr);
         }
 
-        public static Dictionary<string, string> GetHeaders(string accessToken)
+        public static Dictionary<string, string> GetHeaders(string accessToken = null)
         {
             Dictionary<string, string> dict = new Dictionary<string, string>();
             long ms = DateTimeOffset.UtcNow.ToUnixTimeSeconds();

@@ -16,6 +16,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Text.Json;
 using Serilog;
+using JsonSerializer = System.Text.Json.JsonSerializer;
 
 namespace GifClient.ViewModels
 {

@@ -1,4 +1,3 @@
-using GifClient.PublicConst;
 using GifClient.ViewModels;
 using System;
 using System.Collections.Generic;

@@ -47,6 +47,7 @@ namespace GifClient.ViewModels
                 RaisePropertyChanged(nameof(InvertedScale));
             }
         }
+        public double InvertedScale => 1 / Scale;
         private PuzzleModel pm;
         public PuzzleModel Pm
         {

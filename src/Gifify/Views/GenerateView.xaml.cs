@@ -1,4 +1,3 @@
-using GifClient.Command;
 using GifClient.Controls;
 using GifClient.ViewModels;
 using System.Windows;

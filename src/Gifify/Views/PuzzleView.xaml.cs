@@ -1,4 +1,3 @@
-using GifClient.Command;
 using GifClient.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
