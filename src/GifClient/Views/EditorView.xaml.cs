@@ -97,8 +97,12 @@ namespace GifClient.Views
 
         private void CropControl_CropChanged(object sender, RoutedEventArgs e)
         {
-           
+            var cc = sender as Controls.CropControl;
+            vm.StartTime = cc.StartTime;
+            vm.EndTime = cc.EndTime;
         }
+
+        private void StackPanel_Drop(object sender, DragEventArgs e) => vm.DropUploadCmd.Execute(e);
 
         private void StackPanel_DragEnter(object sender, DragEventArgs e)
         {
@@ -115,14 +119,14 @@ namespace GifClient.Views
 
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
-            vboxct.ScaleX = (Math.Abs(vboxct.ScaleX) + 0.1) * vboxct.ScaleX > 0 ? 1 : -1;
-            vboxct.ScaleY = (Math.Abs(vboxct.ScaleY) + 0.1) * vboxct.ScaleY > 0 ? 1 : -1;
+            vboxct.ScaleX = (Math.Abs(vboxct.ScaleX) + 0.1) * (vboxct.ScaleX > 0 ? 1 : -1);
+            vboxct.ScaleY = (Math.Abs(vboxct.ScaleY) + 0.1) * (vboxct.ScaleY > 0 ? 1 : -1);
         }
 
         private void Button_Click_2(object sender, RoutedEventArgs e)
         {
-            vboxct.ScaleX = (Math.Abs(vboxct.ScaleX) - 0.1) * vboxct.ScaleX > 0 ? 1 : -1;
-            vboxct.ScaleY = (Math.Abs(vboxct.ScaleY) - 0.1) * vboxct.ScaleY > 0 ? 1 : -1;
+            vboxct.ScaleX = (Math.Abs(vboxct.ScaleX) - 0.1) * (vboxct.ScaleX > 0 ? 1 : -1);
+            vboxct.ScaleY = (Math.Abs(vboxct.ScaleY) - 0.1) * (vboxct.ScaleY > 0 ? 1 : -1);
 
         }
 
