@@ -567,7 +567,7 @@ public class Video2GifViewModel : ViewModelBase
                   ).ProcessAsynchronously(true).Wait();
                     //生成gif后获取尺寸
                     var size = SkiaSharp.SKBitmap.DecodeBounds(outfile);
-                    using var db = new LiteDatabase(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "GifAdvanced", "data.db"));
+                    using var db = new LiteDatabase(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Gifify", "data.db"));
                     var col = db.GetCollection<History>("History");
                     var hi = new History()
                     {

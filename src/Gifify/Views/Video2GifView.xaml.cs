@@ -19,6 +19,10 @@ public partial class Video2GifView : UserControl
         vm = DataContext as ViewModels.Video2GifViewModel;
     }
 
+    private void Grid_Drop(object sender, DragEventArgs e) => vm.DropUploadCmd.Execute(e);
+
+    private void Grid_DragEnter(object sender, DragEventArgs e) => vm.DragEnterCmd.Execute(e);
+
     private void GenerateView_SizeChanged(object sender, SizeChangedEventArgs e)
     {
         vm.SetCWH(this.mgrid.ActualWidth, this.mgrid.ActualHeight);
