@@ -269,6 +269,7 @@ public class Video2GifViewModel : ViewModelBase
                 DataContext = vm2
             };
             await _dialogCoordinator.ShowMetroDialogAsync(this, dialog1);
+            Loading = false;
             return;
         }
 
@@ -290,6 +291,8 @@ public class Video2GifViewModel : ViewModelBase
         }
         VCont = new WriteableBitmap(MediaFile.Video.Info.FrameSize.Width, MediaFile.Video.Info.FrameSize.Height, DpiX, DpiY, System.Windows.Media.PixelFormats.Bgr24, null);
         pos = TimeSpan.Zero;
+        opos = TimeSpan.FromDays(1);
+        resetEvent.Set();
         MaxTime = inf.Duration;
         SelectionStart = TimeSpan.Zero;
         if (MaxTime.TotalSeconds > 5)
