@@ -125,6 +125,7 @@ public class CompressionViewModel : ViewModelBase
                     {
                         c.State = 2;
                         c.NewLength = c.Length;
+                        c.OutFile = c.FileName;
                     }
                     else
                     {
