@@ -31,8 +31,8 @@ namespace GifClient.Util
             File.WriteAllText(_file, JsonSerializer.Serialize(Instance));
         }
 
-        //输出目录
-        public string Outdir { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Gifify", "output");
+        //输出目录（各工具启动时已建好的 Documents/Gifify）
+        public string Outdir { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Gifify");
 
         //临时目录
         public string TempDir { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Gifify", "temp");
