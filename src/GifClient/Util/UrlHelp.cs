@@ -16,7 +16,7 @@ namespace GifClient.Util
     {
         private static string Key = "YOUR_SIGNING_KEY";
 
-        public static string BaseUrl => "https://api.mimedor.com";
+        public static string BaseUrl => Config.Instance.ApiUrl;
         public static string MacId => "00:00:00:00:00:00";
         public static string Application => "gifeditor";
         public static string ClientType => "desktop";
