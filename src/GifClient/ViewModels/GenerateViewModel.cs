@@ -75,7 +75,7 @@ namespace GifClient.ViewModels
                 }
                 else if (o == WidthHeightRatio.D169)
                 {
-                    (double w, double h, _, _, _) = Utils.Scale(ActualWidth, ActualHeight, Convert.ToInt32(Gm.InitHeight / 9d * 16d), Gm.CHeight);
+                    (double w, double h, _, _, _) = Utils.Scale(ActualWidth, ActualHeight, Convert.ToInt32(Gm.InitHeight / 9d * 16d), Gm.InitHeight);
                     Gm.CWidth = (int)w;
                     Gm.CHeight = (int)h;
                     Scale = 1;
@@ -471,7 +471,7 @@ namespace GifClient.ViewModels
 
         public ReactiveCommand<GItem> RotateCmd => new ReactiveCommand<GItem>().WithSubscribe(x =>
         {
-            using var img = new Bitmap(x.FileName);
+            using var img = new Bitmap(new MemoryStream(File.ReadAllBytes(x.FileName)));
             img.RotateFlip(RotateFlipType.Rotate90FlipNone);
             img.Save(x.FileName);
             x.OW = img.Width;
@@ -564,8 +564,8 @@ namespace GifClient.ViewModels
                 var option = new GMOption()
                 {
                     BgColor = Gm.BgColor,
-                    Width = Gm.InitWidth,
-                    Height = Gm.InitHeight,
+                    Width = Convert.ToInt32(Gm.CWidth / Scale),
+                    Height = Convert.ToInt32(Gm.CHeight / Scale),
                 };
                 foreach (var item in Gm.Items)
                 {
