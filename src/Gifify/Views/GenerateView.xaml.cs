@@ -1,7 +1,9 @@
 using GifClient.Controls;
+using GifClient.Model;
 using GifClient.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 
 namespace GifClient.Views;
@@ -127,5 +129,26 @@ public partial class GenerateView : UserControl {
         }
         vboxct.ScaleX = rate;
         vboxct.ScaleY = rate;
+    }
+
+    private void Grid_Drop(object sender, DragEventArgs e) => vm.DropUploadCmd.Execute(e);
+
+    private void Grid_DragEnter(object sender, DragEventArgs e) => vm.DragEnterCmd.Execute(e);
+
+    //点中图层：只选中它
+    private void Layer_DragStarted(object sender, DragStartedEventArgs e) {
+        var layer = (GLayer)((FrameworkElement)sender).DataContext;
+        foreach (var item in vm.Gm.Layers) {
+            item.IsSelected = item == layer;
+        }
+        vm.SelectedLayer.Value = layer;
+        vm.SelectedLayer.ForceNotify();
+    }
+
+    //拖动图层（画布单位）
+    private void Layer_DragDelta(object sender, DragDeltaEventArgs e) {
+        var layer = (GLayer)((FrameworkElement)sender).DataContext;
+        layer.X += e.HorizontalChange;
+        layer.Y += e.VerticalChange;
     }
 }
