@@ -621,7 +621,7 @@ namespace GifClient.ViewModels
                     Img = filename,
                     CreateTime = DateTime.Now,
                     FileSize = new FileInfo(filename).Length,
-                    Size = $"{option.Width}x{option.Height}"
+                    Size = $"{option.OWidth}x{option.OHeight}"
                 };
                 col.EnsureIndex(x => x.CreateTime, true);
                 col.Insert(h);
