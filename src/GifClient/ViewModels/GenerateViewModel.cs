@@ -517,6 +517,7 @@ namespace GifClient.ViewModels
             Init = false;
             SelectedItem = null;
             Gm = new GModel();
+            Ratio = WidthHeightRatio.Original;
             SelectedLayer.Value = initGLayer();
             sindex = 0;
             lastDelay = 0;
