@@ -43,7 +43,7 @@ namespace GifClient.Gif.Encoder
         {
             using Image<Bgra32> image = pixels.Length >= rect.Width * rect.Height * 4
                 ? Image.LoadPixelData<Bgra32>(pixels, rect.Width, rect.Height)
-                : Image.LoadPixelData<Bgr24>(pixels, rect.Width, rect.Height).CloneAs<Bgra32>();
+                : ToBgra32(Image.LoadPixelData<Bgr24>(pixels, rect.Width, rect.Height));
             ImageFrame<Bgra32> frame;
             if (gif == null)
             {
@@ -57,6 +57,14 @@ namespace GifClient.Gif.Encoder
             }
             frame.Metadata.GetGifMetadata().FrameDelay = (int)Math.Round(delay / 10d);
             this.dither |= dither;
+        }
+
+        private static Image<Bgra32> ToBgra32(Image<Bgr24> image)
+        {
+            using (image)
+            {
+                return image.CloneAs<Bgra32>();
+            }
         }
 
         public void Dispose()
