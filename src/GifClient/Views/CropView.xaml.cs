@@ -36,6 +36,10 @@ namespace GifClient.Views
         }
         public CropService CropService { get; private set; }
 
+        private void Grid_Drop(object sender, DragEventArgs e) => ViewModel.DropUploadCmd.Execute(e);
+
+        private void Grid_DragEnter(object sender, DragEventArgs e) => ViewModel.DragEnterCmd.Execute(e);
+
         private void RootGrid_OnMouseLeftButtonDown(object? sender, MouseButtonEventArgs e)
         {
             CropService?.Adorner.RaiseEvent(e);
