@@ -79,9 +79,9 @@ namespace GifClient.Views
                 int h = Convert.ToInt32(rect.Height / zoom * ViewModel.Sz);
                 int x = Convert.ToInt32(rect.Left / zoom * ViewModel.Sz);
                 int y = Convert.ToInt32(rect.Top / zoom * ViewModel.Sz);
+                ViewModel.Rect = new System.Windows.Int32Rect(x, y, w, h);
                 rw.Text = w.ToString();
                 rh.Text = h.ToString();
-                ViewModel.Rect = new System.Windows.Int32Rect(x, y, w, h);
             }
         }
         private string ow;
