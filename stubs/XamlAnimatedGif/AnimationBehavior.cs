@@ -1,5 +1,6 @@
 // Stand-in for XamlAnimatedGif's AnimationBehavior: XamlAnimatedGif is not served here.
-// A plain stand-in: SourceUri shows the picture's first frame in the Image and then raises the Loaded event.
+// A plain stand-in: SourceUri shows the picture's first frame in the Image and then raises the Loaded event (again when
+// the Image is loaded anew, e.g. its view is shown again).
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
@@ -25,6 +26,7 @@ namespace XamlAnimatedGif
         private static void OnSourceUriChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var image = (Image)d;
+            image.Loaded -= Image_Loaded;
             if (e.NewValue is not Uri uri || string.IsNullOrEmpty(uri.OriginalString))
             {
                 image.Source = null;
@@ -36,7 +38,12 @@ namespace XamlAnimatedGif
             bitmap.UriSource = uri;
             bitmap.EndInit();
             image.Source = bitmap;
-            image.RaiseEvent(new RoutedEventArgs(LoadedEvent, image));
+            // as in XamlAnimatedGif: Loaded is raised once the Image is loaded, and again each time it is loaded anew
+            image.Loaded += Image_Loaded;
+            if (image.IsLoaded)
+                image.RaiseEvent(new RoutedEventArgs(LoadedEvent, image));
         }
+
+        private static void Image_Loaded(object sender, RoutedEventArgs e) => ((Image)sender).RaiseEvent(new RoutedEventArgs(LoadedEvent, sender));
     }
 }
