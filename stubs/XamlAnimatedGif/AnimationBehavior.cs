@@ -38,7 +38,7 @@ namespace XamlAnimatedGif
             bitmap.UriSource = uri;
             bitmap.EndInit();
             image.Source = bitmap;
-            // as in XamlAnimatedGif: Loaded is raised once the Image is loaded, and again each time it is loaded anew
+            // Loaded is raised once the Image is loaded, and again each time it is loaded anew (CropView rebuilds its crop area on it)
             image.Loaded += Image_Loaded;
             if (image.IsLoaded)
                 image.RaiseEvent(new RoutedEventArgs(LoadedEvent, image));
