@@ -126,6 +126,11 @@ namespace GifClient.Controls
             {
                 Loaded += (sender, e) =>
                 {
+                    if (!string.IsNullOrEmpty(Source))
+                    {
+                        addGrid.Visibility = Visibility.Hidden;
+                        SetWz();
+                    }
                 };
             }
             else

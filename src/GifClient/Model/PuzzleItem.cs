@@ -4,29 +4,21 @@ using System.Runtime.CompilerServices;
 namespace GifClient.Model
 {
     /// <summary>
-    /// 拼图布局：布局类型、格子数和每个格子的内容（Item0..Item8）
+    /// 拼图布局：布局类型、格子数和格子的内容（Item0..Item8）
+    /// 九个格子都建好（AddAsync 最多填 9 个文件，换布局时把非空格子搬到新布局），布局只用前 ItemCount 个
     /// </summary>
     public class PuzzleItem : BindableBase
     {
-        private readonly PzLayItem[] items = new PzLayItem[9];
-        private int itemCount;
+        private readonly PzLayItem[] items = Enumerable.Range(0, 9).Select(o => new PzLayItem()).ToArray();
 
         public bool Vip { get; set; }
 
         public string LayoutType { get; set; }
 
-        public int ItemCount
-        {
-            get => itemCount;
-            set
-            {
-                itemCount = value;
-                for (int i = 0; i < value; i++)
-                {
-                    items[i] = new PzLayItem();
-                }
-            }
-        }
+        public int ItemCount { get; set; }
+
+        //布局的每个格子都有了图片
+        public bool Filled => items.Take(ItemCount).All(o => !o.Empty);
 
         public PzLayItem Item0 { get => items[0]; set => Set(0, value); }
         public PzLayItem Item1 { get => items[1]; set => Set(1, value); }

@@ -313,6 +313,7 @@ namespace GifClient.ViewModels
                         }
                        
                         Init = false;
+                        foreach (var item in Pm.Items) GetItems(item).ForEach(o => o.FileName = null);
                         SelectedItem = Pm.Items[0];
                        
                     })

@@ -104,4 +104,14 @@ public partial class PuzzleView : UserControl {
             grid_data.Opacity = 1;
         }
     }
+
+    private void Grid_Drop(object sender, DragEventArgs e) => vm.DropUploadCmd.Execute(e);
+
+    private void Grid_DragEnter(object sender, DragEventArgs e) => vm.DragEnterCmd.Execute(e);
+
+    //格子的文件变了（打开、拖入、格子自己的添加按钮、换布局）：布局的格子都有图片才能保存
+    private void Cell_FileChanged(object sender, System.Windows.Data.DataTransferEventArgs e) => vm.IsReady = vm.SelectedItem.Filled;
+
+    //点中的格子（ColRowControl）交给缩放、角度滑块
+    private void Cell_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e) => tools.DataContext = (e.OriginalSource as FrameworkElement)?.TemplatedParent as Controls.ColRowControl ?? tools.DataContext;
 }
