@@ -160,7 +160,7 @@ namespace GifClient.Controls
             {
                 return;
             }
-            Source = openFileDialog.FileName;
+            SetCurrentValue(SourceProperty, openFileDialog.FileName);
             Selected = true;
             OnSelected?.Invoke(this);
         }
@@ -260,6 +260,7 @@ namespace GifClient.Controls
                 data.ImgW = cw;
                 data.ImgH = ch;
                 data.ImgScale = s;
+                data.Angle = Angle;
             }
         }
 
