@@ -126,6 +126,11 @@ namespace GifClient.Controls
             {
                 Loaded += (sender, e) =>
                 {
+                    if (!string.IsNullOrEmpty(Source))
+                    {
+                        addGrid.Visibility = Visibility.Hidden;
+                        SetWz();
+                    }
                 };
             }
             else
@@ -155,7 +160,7 @@ namespace GifClient.Controls
             {
                 return;
             }
-            Source = openFileDialog.FileName;
+            SetCurrentValue(SourceProperty, openFileDialog.FileName);
             Selected = true;
             OnSelected?.Invoke(this);
         }
@@ -255,6 +260,7 @@ namespace GifClient.Controls
                 data.ImgW = cw;
                 data.ImgH = ch;
                 data.ImgScale = s;
+                data.Angle = Angle;
             }
         }
 
