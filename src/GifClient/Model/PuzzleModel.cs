@@ -11,7 +11,7 @@ namespace GifClient.Model
             set => SetProperty(ref borderWidth, value); 
         }
 
-		private int initWidth = 460;
+		private int initWidth = 480;
         public int InitWidth
         {
             get { return initWidth; }
