@@ -8,7 +8,8 @@ namespace GifClient.Util
     /// </summary>
     public class Config
     {
-        private static readonly string _file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Gifify", "config.json");
+        private static readonly string _dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Gifify");
+        private static readonly string _file = Path.Combine(_dir, "config.json");
 
         public static Config Instance { get; } = Load();
 
@@ -32,10 +33,10 @@ namespace GifClient.Util
         }
 
         //输出目录（各工具启动时已建好的 Documents/Gifify）
-        public string Outdir { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Gifify");
+        public string Outdir { get; set; } = _dir;
 
         //临时目录
-        public string TempDir { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Gifify", "temp");
+        public string TempDir { get; set; } = Path.Combine(_dir, "temp");
 
         //界面语言: en 或 zh-CN
         public string Lang { get; set; } = CultureInfo.CurrentUICulture.Name.StartsWith("zh") ? "zh-CN" : "en";
