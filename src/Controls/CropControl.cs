@@ -42,6 +42,8 @@ namespace GifClient.Controls
         }
         private void UpdateMax(double newv, double oldv)
         {
+            // 模板还没应用时还没有裁剪框
+            if (_prCropMask == null) return;
             UpdateRange(_prCropMask.RectInterior);
         }
         static void OnPosPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -164,6 +166,15 @@ namespace GifClient.Controls
             if (rc.Height + drcH * dy < 0)
             {
                 dy = -rc.Height / drcH;
+            }
+            // 不超出控件左右边界
+            if (rc.Left + drcL * dx < 0)
+            {
+                dx = -rc.Left / drcL;
+            }
+            if (rc.Right + (drcL + drcW) * dx > wmax)
+            {
+                dx = (wmax - rc.Right) / (drcL + drcW);
             }
             // Ensure rectangle has non-negative width & height
             rc = new Rect(rc.Left + drcL * dx, rc.Top + drcT * dy, rc.Width + drcW * dx, rc.Height + drcH * dy);

@@ -8,9 +8,14 @@ using FFMpegCore.Pipes;
 
 namespace FFMediaToolkit.Decoding
 {
-    public sealed class MediaFile
+    public sealed class MediaFile : IDisposable
     {
         private MediaFile(VideoStream video) => Video = video;
+
+        // holds no open file: each frame is decoded by its own ffmpeg run
+        public void Dispose()
+        {
+        }
 
         public VideoStream Video { get; }
 

@@ -81,6 +81,7 @@ public class AccountTests(AccountTests.StandIn server) : IClassFixture<AccountTe
         var old = UserConfig.Instance.AccessToken;
         await Task.Delay(UserConfig.Instance.ExpiresIn.Value - DateTime.UtcNow + TimeSpan.FromMilliseconds(200));
         Assert.Equal(401, await UserInfoStatus(old));
+        Assert.False(await UrlHelp.GetUserInfonAsync(old));
 
         var fresh = await UserConfig.Instance.GetAccessToken();
         Assert.NotEqual(old, fresh);

@@ -94,7 +94,9 @@ public class Video2GifViewModel : ViewModelBase
                 Task.Delay(100);
                 update();
             } while (!Disposables.IsDisposed);
-        }).AddTo(Disposables);
+        });
+        //释放时唤醒等待的线程，让它退出循环
+        Disposables.Add(System.Reactive.Disposables.Disposable.Create(() => resetEvent.Set()));
     }
 
     public IDialogCoordinator DialogCoordinator
@@ -278,6 +280,7 @@ public class Video2GifViewModel : ViewModelBase
             Directory.CreateDirectory(GModel.ProjectPath);
         }
         VFile.Value = fn;
+        MediaFile?.Dispose();
         MediaFile = MediaFile.Open(fn);
          var inf = MediaFile.Video.Info;
         vWidth = inf.FrameSize.Width;
@@ -368,7 +371,6 @@ public class Video2GifViewModel : ViewModelBase
                 if (x != "no")
                 {
                     //这里需要提示
-                    Init = false;
                     if (!Init)
                     {
                         return;
@@ -402,6 +404,7 @@ public class Video2GifViewModel : ViewModelBase
                     }
                 }
 
+                Init = false;
                 VFile.Value = "";
             }).AddTo(Disposables);
         }

@@ -24,7 +24,7 @@ namespace GifClient.Converters {
             if (double.IsNegativeInfinity(x) || double.IsNegativeInfinity(y) || double.IsNegativeInfinity(w) ||
                double.IsNegativeInfinity(h))
                 return Rect.Empty;
-            return new Rect(new Point(x, y), new Point(w, h));
+            return new Rect(new Point(x, y), new Size(w, h));
         }
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture) {
             throw new NotImplementedException();

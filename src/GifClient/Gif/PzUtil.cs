@@ -32,7 +32,7 @@ namespace GifClient.Util
             var pairs = LayoutTypeDe(layoutType, items);
             //根据每个时刻内组成的画面
             var frames = GetFrameByDelay(imgW, imgH, pairs, layoutType, System.Convert.ToInt32(borderWidth * scale), borderColor, scale);
-            using (FileStream stream = File.OpenWrite(saveFile))
+            using (FileStream stream = File.Create(saveFile))
             {
                 using (var gif = new Gif.Encoder.GifFile(stream)
                 {

@@ -317,7 +317,7 @@ namespace GifClient.Util
             DirectoryInfo tmpd = new DirectoryInfo(Path.GetTempFileName());
             var tmpdir = Path.Combine(dir, tmpd.Name.Replace(".tmp", ""));
             if (!Directory.Exists(tmpdir)) Directory.CreateDirectory(tmpdir);
-            using (var ms = File.OpenWrite(saveFile))
+            using (var ms = File.Create(saveFile))
             {
                 var gfile = new GifFile(ms)
                 {
@@ -414,6 +414,9 @@ namespace GifClient.Util
                         Y = item.Y,
                         H = item.H,
                         W = item.W,
+                        Angle = item.Angle,
+                        FlipX = item.FlipX,
+                        FlipY = item.FlipY,
                         Alays = new List<Alay>()
                     });
                     continue;
@@ -433,6 +436,9 @@ namespace GifClient.Util
                             Y = item.Y,
                             H = item.H,
                             W = item.W,
+                            Angle = item.Angle,
+                            FlipX = item.FlipX,
+                            FlipY = item.FlipY,
                             Alays = new List<Alay>()
                         });
                     }
@@ -445,6 +451,9 @@ namespace GifClient.Util
                             Y = item.Y,
                             H = item.H,
                             W = item.W,
+                            Angle = item.Angle,
+                            FlipX = item.FlipX,
+                            FlipY = item.FlipY,
                             Alays = new List<Alay>()
                         });
                 }
@@ -593,10 +602,12 @@ namespace GifClient.Util
 
                     if (sm[lay.Index % sm.Length] != 0)
                     {
+                        canvas.Save();
                         canvas.ClipRect(rs, SKClipOperation.Intersect);
                         canvas.Translate(7, ds[lay.Index % ds.Length]);
                         paint.ImageFilter = null;
                         canvas.DrawText(lay.Text, r.MidX - s.MidX-2, r.MidY -s.MidY, paint);
+                        canvas.Restore();
                     }
                 }
             }

@@ -206,6 +206,10 @@ namespace GifClient.Util
                     UserConfig.Instance.Photo = phoPath;
                 }
             }
+            else
+            {
+                return false;
+            }
             UserConfig.Instance.IsLogin = true;
             UserConfig.Save();
 
@@ -263,9 +267,9 @@ namespace GifClient.Util
                     Microsoft.Win32.RegistryHive.LocalMachine,
                     Microsoft.Win32.RegistryView.Registry32);
             }
-            using Microsoft.Win32.RegistryKey? setting = hklm.OpenSubKey(@"SOFTWARE\calrinor_GIF", true);
             try
             {
+                using Microsoft.Win32.RegistryKey? setting = hklm.OpenSubKey(@"SOFTWARE\calrinor_GIF", true);
                 if (setting != null && setting.GetValue("Uid") == null)
                 {
                     setting.SetValue("Uid", uid);

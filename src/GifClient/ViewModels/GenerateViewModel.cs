@@ -483,7 +483,7 @@ namespace GifClient.ViewModels
         {
             var dest = Path.Combine(GModel.ProjectPath, $"{Guid.NewGuid()}.png");
             File.Copy(x.FileName, dest);
-            var item = new GItem() { FileName = dest, OW = x.OW, W = x.W, OH = x.OH, H = x.H, Delay = Delay };
+            var item = new GItem() { FileName = dest, OW = x.OW, W = x.W, OH = x.OH, H = x.H, Delay = Delay, X = x.X, Y = x.Y };
             var index = Gm.Items.IndexOf(x);
             Gm.Items.Insert(index, item);
         }).AddTo(Disposables);

@@ -25,6 +25,7 @@ namespace GifClient.ViewModels
                 RaisePropertyChanged(nameof(EndTime));
                 RaisePropertyChanged(nameof(IsVip));
                 RaisePropertyChanged(nameof(ETime));
+                RaisePropertyChanged(nameof(ShowRenew));
             }
         }
 

@@ -157,13 +157,14 @@ namespace GifClient.ViewModels
 
         private void Check(string socialkey)
         {
-            tokenSource = new CancellationTokenSource(60000);
+            var source = tokenSource = new CancellationTokenSource(60000);
 
             tokenSource.Token.Register(() =>
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    if (!DialogResult.HasValue)
+                    //只有超时才算失败：重新开始、邮箱登录或新的第三方登录取消的不算
+                    if (!DialogResult.HasValue && IsThirdLogin && source == tokenSource)
                     {
                         IsFail = true;
                     }

@@ -125,8 +125,8 @@ namespace GifClient.Views
 
         private void Button_Click_2(object sender, RoutedEventArgs e)
         {
-            vboxct.ScaleX = (Math.Abs(vboxct.ScaleX) - 0.1) * (vboxct.ScaleX > 0 ? 1 : -1);
-            vboxct.ScaleY = (Math.Abs(vboxct.ScaleY) - 0.1) * (vboxct.ScaleY > 0 ? 1 : -1);
+            vboxct.ScaleX = Math.Max(Math.Abs(vboxct.ScaleX) - 0.1, 0.1) * (vboxct.ScaleX > 0 ? 1 : -1);
+            vboxct.ScaleY = Math.Max(Math.Abs(vboxct.ScaleY) - 0.1, 0.1) * (vboxct.ScaleY > 0 ? 1 : -1);
 
         }
 

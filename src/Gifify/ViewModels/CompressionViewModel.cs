@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -101,187 +102,196 @@ public class CompressionViewModel : ViewModelBase
                 {
                     if (c.Check) continue;
                     if (tokenSource?.IsCancellationRequested == true) break;
-                    c.State = 1;
-                    c.Progress = 2;
-                    int progress = 5;
-                    var selectK = Limits[c.OutSize];
-                    int limitK = Convert.ToInt32(regex.Match(selectK).Value);
-                    int lk = limitK;
-                    if (selectK.Contains("10M") || selectK.Contains("5M") || selectK.Contains("3M") || selectK.Contains("2M") || selectK.Contains("1M"))
+                    try
                     {
-                        limitK = limitK * 1024 * 1024;
-                    }
-                    else
-                    {
-                        limitK = limitK * 1024;
-                    }
-
-                    if (!Directory.Exists(Outdir))
-                    {
-                        Directory.CreateDirectory(Outdir);
-                    }
-
-                    if (c.Length < limitK)
-                    {
-                        c.State = 2;
-                        c.NewLength = c.Length;
-                        c.OutFile = c.FileName;
-                    }
-                    else
-                    {
-                        //先调整尺寸
-                        string ofile = Path.Combine(Outdir, Path.GetFileName(c.FileName).ToLower().Replace(".gif", $"_{lk}m.gif"));
-
-                        var image = new System.Drawing.Bitmap(c.FileName);
-                        var w = image.Width;
-                        var h = image.Height;
-                        image.Dispose();
-                        bool isok = false;
-                        int lossy = 20;
-                        double scale = 1d;
-
-                        if (w > 800 || h > 800)
+                        c.State = 1;
+                        c.Progress = 2;
+                        int progress = 5;
+                        var selectK = Limits[c.OutSize];
+                        int limitK = Convert.ToInt32(regex.Match(selectK).Value);
+                        int lk = limitK;
+                        if (selectK.Contains("10M") || selectK.Contains("5M") || selectK.Contains("3M") || selectK.Contains("2M") || selectK.Contains("1M"))
                         {
-                            if (!c.LockWH)
+                            limitK = limitK * 1024 * 1024;
+                        }
+                        else
+                        {
+                            limitK = limitK * 1024;
+                        }
+
+                        if (!Directory.Exists(Outdir))
+                        {
+                            Directory.CreateDirectory(Outdir);
+                        }
+
+                        if (c.Length < limitK)
+                        {
+                            c.State = 2;
+                            c.NewLength = c.Length;
+                            c.OutFile = c.FileName;
+                        }
+                        else
+                        {
+                            //先调整尺寸
+                            string ofile = Path.Combine(Outdir, Path.GetFileName(c.FileName).ToLower().Replace(".gif", $"_{lk}m.gif"));
+
+                            var image = new System.Drawing.Bitmap(c.FileName);
+                            var w = image.Width;
+                            var h = image.Height;
+                            image.Dispose();
+                            bool isok = false;
+                            int lossy = 20;
+                            double scale = 1d;
+
+                            if (w > 800 || h > 800)
                             {
-                                double step = Math.Min(w, h) > 2000 ? 0.1 : 0.05;
-                                while (tokenSource?.IsCancellationRequested != true)
+                                if (!c.LockWH)
                                 {
-                                    scale -= step;
-                                    await CMDAsync(new[]
+                                    double step = Math.Min(w, h) > 2000 ? 0.1 : 0.05;
+                                    while (tokenSource?.IsCancellationRequested != true)
                                     {
-                                        c.FileName,
-                                        "-o",
-                                        ofile,
-                                        $"--lossy={lossy}",
-                                        $"--scale={scale}",
-                                        "--colors=256",
-                                        "--resize-method=sample"
-                                    });
-                                    var fi = new FileInfo(ofile);
-                                    if (fi.Exists && fi.Length < limitK)
-                                    {
-                                        c.NewLength = fi.Length;
-                                        isok = true;
-                                        break;
-                                    }
+                                        scale -= step;
+                                        await CMDAsync(new[]
+                                        {
+                                            c.FileName,
+                                            "-o",
+                                            ofile,
+                                            $"--lossy={lossy}",
+                                            $"--scale={scale.ToString(CultureInfo.InvariantCulture)}",
+                                            "--colors=256",
+                                            "--resize-method=sample"
+                                        });
+                                        var fi = new FileInfo(ofile);
+                                        if (fi.Exists && fi.Length < limitK)
+                                        {
+                                            c.NewLength = fi.Length;
+                                            isok = true;
+                                            break;
+                                        }
 
-                                    progress += 2;
-                                    c.Progress = progress;
+                                        progress += 2;
+                                        c.Progress = progress;
 
-                                    if (Math.Min(w * scale, h * scale) < 400)
-                                    {
-                                        break;
-                                    }
+                                        if (Math.Min(w * scale, h * scale) < 400)
+                                        {
+                                            break;
+                                        }
 
-                                    if (scale < 0.4)
-                                    {
-                                        break;
+                                        if (scale < 0.4)
+                                        {
+                                            break;
+                                        }
                                     }
                                 }
                             }
-                        }
-                        long last = -1;
+                            long last = -1;
 
-                        //先调整精度
-                        while (!isok && tokenSource?.IsCancellationRequested != true)
-                        {
-                            lossy += 20;
-                            await CMDAsync(new[]
+                            //先调整精度
+                            while (!isok && tokenSource?.IsCancellationRequested != true)
                             {
-                                c.FileName,
-                                "-o",
-                                ofile,
-                                $"--lossy={lossy}",
-                                $"--scale={scale}",
-                                "--colors=256",
-                                "--resize-method=sample"
-                            });
-                            var fi = new FileInfo(ofile);
-                            if (fi.Length < limitK)
-                            {
-                                c.NewLength = fi.Length;
-                                isok = true;
-                                break;
-                            }
-                            else
-                            {
-                                if (last != -1 && fi.Length > last)
+                                lossy += 20;
+                                await CMDAsync(new[]
                                 {
+                                    c.FileName,
+                                    "-o",
+                                    ofile,
+                                    $"--lossy={lossy}",
+                                    $"--scale={scale.ToString(CultureInfo.InvariantCulture)}",
+                                    "--colors=256",
+                                    "--resize-method=sample"
+                                });
+                                var fi = new FileInfo(ofile);
+                                if (fi.Length < limitK)
+                                {
+                                    c.NewLength = fi.Length;
+                                    isok = true;
                                     break;
                                 }
-                            }
-
-                            progress += 5;
-                            c.Progress = progress;
-                            if (lossy > 150)
-                            {
-                                //精度达到一定值
-                                break;
-                            }
-
-                            last = fi.Length;
-                        }
-                        //继续调整颜色
-                        int m = 8;
-                        int colors = 256;
-                        while (!isok && tokenSource?.IsCancellationRequested != true)
-                        {
-                            //精度调整了就继续缩尺寸
-                            if (!c.LockWH && scale > 0.3)
-                            {
-                                scale -= 0.02f;
-                            }
-
-                            if (lossy < 200)
-                            {
-                                lossy += 5;
-                            }
-
-                            if (m > 5)
-                            {
-                                colors = Convert.ToInt32(Math.Pow(2, m--));
-                            }
-
-                            await CMDAsync(new[]
-                            {
-                                $"--lossy={lossy}",
-                                $"--colors={colors}",
-                                $"--scale={scale}",
-                                "--resize-method=sample",
-                                "-i",
-                                c.FileName,
-                                "-o",
-                                ofile,
-                            });
-                            var fi = new FileInfo(ofile);
-                            if (fi.Exists && fi.Length < limitK)
-                            {
-                                c.NewLength = fi.Length;
-                                isok = true;
-                                break;
-                            }
-
-                            progress += 1;
-                            c.Progress = progress;
-                            if (c.LockWH || scale < 0.3)
-                            {
-                                if (lossy >= 200 && m <= 5)
+                                else
                                 {
-                                    //无法再继续压缩
-                                    if (fi.Exists)
+                                    if (last != -1 && fi.Length > last)
                                     {
-                                        c.NewLength = fi.Length;
+                                        break;
                                     }
+                                }
+
+                                progress += 5;
+                                c.Progress = progress;
+                                if (lossy > 150)
+                                {
+                                    //精度达到一定值
                                     break;
                                 }
-                            }
-                        }
 
-                        c.State = 2;
-                        c.OutFile = ofile;
+                                last = fi.Length;
+                            }
+                            //继续调整颜色
+                            int m = 8;
+                            int colors = 256;
+                            while (!isok && tokenSource?.IsCancellationRequested != true)
+                            {
+                                //精度调整了就继续缩尺寸
+                                if (!c.LockWH && scale > 0.3)
+                                {
+                                    scale -= 0.02f;
+                                }
+
+                                if (lossy < 200)
+                                {
+                                    lossy += 5;
+                                }
+
+                                if (m > 5)
+                                {
+                                    colors = Convert.ToInt32(Math.Pow(2, m--));
+                                }
+
+                                await CMDAsync(new[]
+                                {
+                                    $"--lossy={lossy}",
+                                    $"--colors={colors}",
+                                    $"--scale={scale.ToString(CultureInfo.InvariantCulture)}",
+                                    "--resize-method=sample",
+                                    "-i",
+                                    c.FileName,
+                                    "-o",
+                                    ofile,
+                                });
+                                var fi = new FileInfo(ofile);
+                                if (fi.Exists && fi.Length < limitK)
+                                {
+                                    c.NewLength = fi.Length;
+                                    isok = true;
+                                    break;
+                                }
+
+                                progress += 1;
+                                c.Progress = progress;
+                                if (c.LockWH || scale < 0.3)
+                                {
+                                    if (lossy >= 200 && m <= 5)
+                                    {
+                                        //无法再继续压缩
+                                        if (fi.Exists)
+                                        {
+                                            c.NewLength = fi.Length;
+                                        }
+                                        break;
+                                    }
+                                }
+                            }
+
+                            c.State = 2;
+                            c.OutFile = ofile;
+                        }
+                        c.Check = true;
                     }
-                    c.Check = true;
+                    catch (Exception e)
+                    {
+                        //这个文件失败不影响后面的文件，回到等待状态可以再压缩
+                        LogUtil.Error(e, "压缩错误");
+                        c.State = 0;
+                    }
                 }
 
             }
