@@ -51,6 +51,9 @@ public class AccountTests(AccountTests.StandIn server) : IClassFixture<AccountTe
     public async Task Register_then_sign_in_reads_the_user_and_VIP_only_after_a_subscription_is_given()
     {
         await SignIn("register", "ann@test.example", "pw-ann");
+        // a region format with no LCID of its own (Windows "English (Germany)") still sends its country
+        CultureInfo.CurrentCulture = new CultureInfo("en-DE");
+        Assert.Equal("DE", UrlHelp.GetHeaders()["x-po-country"]);
         await SignIn("login", "ann@test.example", "pw-ann");
         Assert.True(UserConfig.Instance.IsLogin);
         Assert.Equal("ann@test.example", UserConfig.Instance.Email);

@@ -208,7 +208,7 @@ public class Video2GifViewModel : ViewModelBase
         }
 
         Loading = true;
-        await AddAsync(strs[0]);
+        await AddAsync(temp[0]);
     }
 
     public ReactiveCommand<DragEventArgs> DragEnterCmd

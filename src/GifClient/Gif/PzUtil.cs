@@ -92,7 +92,7 @@ namespace GifClient.Util
                 //重新计算allDelay allDelay取allDelay时内各个图形素材中持续最小的值（即保证每个画面正确）
                 allDelay = list.Min(o => o.End);
 
-                var fileName = System.IO.Path.Combine(temp, $"{fileNameIndex}.png");
+                var fileName = System.IO.Path.Combine(temp, $"pz{fileNameIndex}.png"); //前缀：同一目录里 GenerateViewModel 导入的图片叫 1.png、2.png…
                 //获取每一秒内的图片
                 DrawImg(list, w, h, bWidth, bColor, layoutType, scale, fileName);  //几个分割框,象限点位置初始化
                                                                                    //计算delay

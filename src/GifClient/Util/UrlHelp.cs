@@ -22,7 +22,7 @@ namespace GifClient.Util
         public static string ClientType => "desktop";
         public static string Country()
         {
-            return new RegionInfo(CultureInfo.CurrentCulture.LCID).TwoLetterISORegionName;
+            return new RegionInfo(CultureInfo.CurrentCulture.Name).TwoLetterISORegionName;
         }
 
         public static string ComputeMd5Hash(string input)

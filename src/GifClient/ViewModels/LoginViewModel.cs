@@ -198,7 +198,7 @@ namespace GifClient.ViewModels
 
                         UserConfig.Save();
 
-                        await UrlHelp.GetUserInfonAsync(access_token);
+                        if (!await UrlHelp.GetUserInfonAsync(access_token)) { await Task.Delay(4000); continue; }
 
                         Application.Current.Dispatcher.Invoke(() =>
                         {
@@ -275,8 +275,10 @@ namespace GifClient.ViewModels
                 UserConfig.Instance.AccessToken = access_token;
                 UserConfig.Instance.ExpiresIn = DateTime.UtcNow.AddSeconds(expires_in);
 
-                await UrlHelp.GetUserInfonAsync(access_token);
-                DialogResult = true;
+                if (await UrlHelp.GetUserInfonAsync(access_token))
+                {
+                    DialogResult = true;
+                }
 
                 Loading = false;
             }
