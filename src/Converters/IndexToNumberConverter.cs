@@ -6,8 +6,7 @@ namespace GifClient.Converters {
     public class IndexToNumberConverter : System.Windows.Data.IMultiValueConverter {
         public static IndexToNumberConverter Default { get; } = new IndexToNumberConverter();
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture) {
-            object indexObj = values[0];
-            if (indexObj is int index) {
+            if (values[0] is int index) {
                 return (index + 1).ToString();
             }
             else

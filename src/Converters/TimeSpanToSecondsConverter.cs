@@ -31,7 +31,7 @@ namespace GifClient.Converters
             if (!(value is double dv))
                 return 0.0;
 
-            var ts = TimeSpan.FromTicks(System.Convert.ToInt64(1e7 * dv));
+            var ts = TimeSpan.FromTicks(System.Convert.ToInt64(TimeSpan.TicksPerSecond * dv));
             if (targetType == typeof(TimeSpan))
                 return ts;
 

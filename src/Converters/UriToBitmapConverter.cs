@@ -54,7 +54,6 @@ namespace GifClient.Converters {
                     src.Freeze();
                     return src;
                 } catch {
-                    src = null;
                     return null;
                 }
             }

@@ -58,7 +58,7 @@ namespace GifClient.Util
         public static Dictionary<string, string> GetHeaders(string accessToken = null)
         {
             Dictionary<string, string> dict = new Dictionary<string, string>();
-            long ms = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            long timestamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             dict.Add("Accept", "application/json");
             dict.Add("x-po-application", Application);
             dict.Add("x-po-version", Config.Instance.Version);
@@ -67,7 +67,7 @@ namespace GifClient.Util
             dict.Add("x-po-device", MacId);
             dict.Add("x-po-country", Country());
             dict.Add("x-po-locale", Config.Instance.Lang);
-            dict.Add("x-po-timestamp", ms.ToString());
+            dict.Add("x-po-timestamp", timestamp.ToString());
             string sign = Signature(dict);
             dict.Add("x-po-signature", sign);
             if (!string.IsNullOrEmpty(accessToken))

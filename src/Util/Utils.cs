@@ -30,7 +30,7 @@ namespace GifClient.Util
             string ext = System.IO.Path.GetExtension(name);
             string cloneNameBase = string.Format("{0}-clone", System.IO.Path.GetFileNameWithoutExtension(name));
             List<int> existsArr = new List<int>();
-            string prefix = string.Empty;
+            string suffix = string.Empty;
             try
             {
                 foreach (var item in System.IO.Directory.GetFiles(System.IO.Path.GetDirectoryName(name), System.IO.Path.GetFileNameWithoutExtension(name) + "*" + ext))
@@ -58,22 +58,22 @@ namespace GifClient.Util
                     int shouldBe = i + 1;
                     if (existsArr[i] != shouldBe)
                     {
-                        prefix = shouldBe.Equals(1) ? string.Empty : shouldBe.ToString();
+                        suffix = shouldBe.Equals(1) ? string.Empty : shouldBe.ToString();
                         break;
                     }
                     int next = shouldBe + 1;
-                    prefix = next.ToString();
+                    suffix = next.ToString();
                 }
-                if (!prefix.Equals(string.Empty))
+                if (!suffix.Equals(string.Empty))
                 {
-                    prefix = "(" + prefix + ")";
+                    suffix = "(" + suffix + ")";
                 }
             }
             catch
             {
-                prefix = new Guid().ToString();
+                suffix = new Guid().ToString();
             }
-            return System.IO.Path.Combine(System.IO.Path.GetDirectoryName(name), string.Format("{0}{1}{2}", cloneNameBase, prefix, ext));
+            return System.IO.Path.Combine(System.IO.Path.GetDirectoryName(name), string.Format("{0}{1}{2}", cloneNameBase, suffix, ext));
         }
     }
 }

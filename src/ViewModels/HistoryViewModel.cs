@@ -16,7 +16,7 @@ namespace GifClient.ViewModels
     public class HistoryViewModel : ViewModelBase
     {
         public Action CloseAction { get; set; }
-        public ObservableCollection<GifClient.Model.History> Items { get; } = new ObservableCollection<GifClient.Model.History>();
+        public ObservableCollection<History> Items { get; } = new ObservableCollection<History>();
 
         public HistoryViewModel()
         {

@@ -79,15 +79,15 @@ namespace GifClient.ViewModels
 
             GoogleLogin = new ReactiveCommand().WithSubscribe(() =>
             {
-                Login3(LoginType.Google);
+                SocialLogin(LoginType.Google);
             }).AddTo(Disposables);
             TwitterLogin = new ReactiveCommand().WithSubscribe(() =>
             {
-                Login3(LoginType.Twitter);
+                SocialLogin(LoginType.Twitter);
             }).AddTo(Disposables);
             FacebookLogin = new ReactiveCommand().WithSubscribe(() =>
             {
-                Login3(LoginType.Facebook);
+                SocialLogin(LoginType.Facebook);
             }).AddTo(Disposables);
 
             ShowLoginCmd = new ReactiveCommand().WithSubscribe(() =>
@@ -187,18 +187,18 @@ namespace GifClient.ViewModels
                     {
                         var obj = JsonSerializer.Deserialize<JsonElement>(result);
 
-                        if (!(obj.TryGetProperty("status", out var s1) && s1.GetInt32() == 200)) { await Task.Delay(4000); continue; }
+                        if (!(obj.TryGetProperty("status", out var status) && status.GetInt32() == 200)) { await Task.Delay(4000); continue; }
 
                         var d = obj.GetProperty("data");
-                        var access_token = d.GetProperty("access_token").GetString();
-                        var expires_in = d.GetProperty("expires_in").GetInt32();
+                        var accessToken = d.GetProperty("access_token").GetString();
+                        var expiresIn = d.GetProperty("expires_in").GetInt32();
 
-                        UserConfig.Instance.AccessToken = access_token;
-                        UserConfig.Instance.ExpiresIn = DateTime.UtcNow.AddSeconds(expires_in);
+                        UserConfig.Instance.AccessToken = accessToken;
+                        UserConfig.Instance.ExpiresIn = DateTime.UtcNow.AddSeconds(expiresIn);
 
                         UserConfig.Save();
 
-                        if (!await UrlHelp.GetUserInfonAsync(access_token)) { await Task.Delay(4000); continue; }
+                        if (!await UrlHelp.GetUserInfonAsync(accessToken)) { await Task.Delay(4000); continue; }
 
                         Application.Current.Dispatcher.Invoke(() =>
                         {
@@ -258,9 +258,9 @@ namespace GifClient.ViewModels
 
             try
             {
-                var obj1 = JsonSerializer.Deserialize<JsonElement>(result);
+                var json = JsonSerializer.Deserialize<JsonElement>(result);
 
-                if (obj1.TryGetProperty("errors", out var err) && err.GetArrayLength() > 0)
+                if (json.TryGetProperty("errors", out var err) && err.GetArrayLength() > 0)
                 {
                     ErrorTip = err[0].GetProperty("detail").ToString();
                     Loading = false;
@@ -268,14 +268,14 @@ namespace GifClient.ViewModels
                 }
 
 
-                var d = obj1.GetProperty("data");
-                var access_token = d.GetProperty("access_token").GetString();
-                var expires_in = d.GetProperty("expires_in").GetInt32();
+                var d = json.GetProperty("data");
+                var accessToken = d.GetProperty("access_token").GetString();
+                var expiresIn = d.GetProperty("expires_in").GetInt32();
 
-                UserConfig.Instance.AccessToken = access_token;
-                UserConfig.Instance.ExpiresIn = DateTime.UtcNow.AddSeconds(expires_in);
+                UserConfig.Instance.AccessToken = accessToken;
+                UserConfig.Instance.ExpiresIn = DateTime.UtcNow.AddSeconds(expiresIn);
 
-                if (await UrlHelp.GetUserInfonAsync(access_token))
+                if (await UrlHelp.GetUserInfonAsync(accessToken))
                 {
                     DialogResult = true;
                 }
@@ -289,7 +289,7 @@ namespace GifClient.ViewModels
             Loading = false;
         }
 
-        void Login3(string ltype)
+        void SocialLogin(string loginType)
         {
             IsFail = false;
             IsThirdLogin = true;
@@ -304,7 +304,7 @@ namespace GifClient.ViewModels
             catch { }
             var socialkey = Guid.NewGuid().ToString().Replace("-", "");
 
-            var url = $"{UrlHelp.BaseUrl.Replace("://api.", "://accounts.")}/auth/social/login/{ltype}?social_key={socialkey}&channel={UrlHelp.Application}";
+            var url = $"{UrlHelp.BaseUrl.Replace("://api.", "://accounts.")}/auth/social/login/{loginType}?social_key={socialkey}&channel={UrlHelp.Application}";
 
             try
             {

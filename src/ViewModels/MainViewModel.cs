@@ -26,13 +26,13 @@ namespace GifClient.ViewModels
          _regionManager = regionManager;
          DialogCoordinator = dialogCoordinator;
          LoginCmd = new AsyncReactiveCommand()
-             .WithSubscribe(() => OpenLoginAsync()!)
+             .WithSubscribe(() => OpenLoginAsync())
              .AddTo(Disposables);
          VipCmd = new AsyncReactiveCommand()
              .WithSubscribe(OpenVipAsync)
              .AddTo(Disposables);
          CheckUpdateCmd = new AsyncReactiveCommand()
-            .WithSubscribe(() => CheckUpdate()!)
+            .WithSubscribe(() => CheckUpdate())
             .AddTo(Disposables);
          SettingCmd = new AsyncReactiveCommand<string>()
             .WithSubscribe(s => SettingAsync(s))
@@ -75,11 +75,11 @@ namespace GifClient.ViewModels
          {
             return new ReactiveCommand<string?>().WithSubscribe(x =>
             {
-               MyNavigate(x);
+               Navigate(x);
             }).AddTo(Disposables);
          }
       }
-      private void MyNavigate(string x)
+      private void Navigate(string x)
       {
          if (x == "hc")
          {

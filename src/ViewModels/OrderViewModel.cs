@@ -88,27 +88,26 @@ namespace GifClient.ViewModels
          {
             try
             {
-               var BaseUrl = UrlHelp.BaseUrl;
-               var url = $"{BaseUrl}/api/v1/order";
+               var url = $"{UrlHelp.BaseUrl}/api/v1/order";
                var headers = UrlHelp.GetHeaders(await UserConfig.Instance.GetAccessToken());
 
                #region 正式
-               var txt = await UrlHelp.GetJsonAsync<string>(url, headers)!;
+               var txt = await UrlHelp.GetJsonAsync<string>(url, headers);
                var jsonDoc = JsonSerializer.Deserialize<JsonElement>(txt);
                if (jsonDoc.TryGetProperty("status", out JsonElement statusElement) && statusElement.GetInt32() == 200)
                {
                   var data = jsonDoc.GetProperty("data").GetProperty("data");
                   foreach (var item in data.EnumerateArray())
                   {
-                     var rs = new Order();
-                     rs.Product = item.GetProperty("items")[0].GetProperty("name").ToString();
-                     rs.No = item.GetProperty("number").ToString();
-                     rs.Payment = item.GetProperty("format_total").ToString();
-                     rs.Status = item.GetProperty("status").ToString();
-                     rs.OrderDate = DateTimeOffset.FromUnixTimeSeconds(item.GetProperty("ordered_at").GetInt64()).DateTime;
+                     var order = new Order();
+                     order.Product = item.GetProperty("items")[0].GetProperty("name").ToString();
+                     order.No = item.GetProperty("number").ToString();
+                     order.Payment = item.GetProperty("format_total").ToString();
+                     order.Status = item.GetProperty("status").ToString();
+                     order.OrderDate = DateTimeOffset.FromUnixTimeSeconds(item.GetProperty("ordered_at").GetInt64()).DateTime;
                      Application.Current.Dispatcher.Invoke(() =>
                      {
-                        Items.Add(rs);
+                        Items.Add(order);
                      });
                   }
                }
@@ -116,11 +115,11 @@ namespace GifClient.ViewModels
             }
             catch (Exception)
             {
-               var r = Application.Current.Dispatcher.Invoke(() => DialogResult = true);
+               Application.Current.Dispatcher.Invoke(() => DialogResult = true);
             }
             finally
             {
-               var r = Application.Current.Dispatcher.Invoke(() => Loading = false);
+               Application.Current.Dispatcher.Invoke(() => Loading = false);
             }
          });
       }

@@ -60,7 +60,7 @@ namespace GifClient.ViewModels
             await Task.Factory.StartNew(() =>
             {
                 RunAction.Invoke();
-            },tokenSource.Token); ;
+            },tokenSource.Token);
             LoadingUI = Visibility.Hidden;
             OkUI = Visibility.Visible;
 
