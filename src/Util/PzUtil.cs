@@ -29,7 +29,7 @@ namespace GifClient.Util
             var imgH = System.Convert.ToInt32(h * scale);
 
             //根据画图类型和分割框尺寸解析每个分割框涉及的帧
-            var pairs = LayoutTypeDe(layoutType, items);
+            var pairs = DecodeLayout(layoutType, items);
             //根据每个时刻内组成的画面
             var frames = GetFrameByDelay(imgW, imgH, pairs, layoutType, System.Convert.ToInt32(borderWidth * scale), borderColor, scale);
             using (FileStream stream = File.Create(saveFile))
@@ -68,7 +68,7 @@ namespace GifClient.Util
 
                             System.Runtime.InteropServices.Marshal.Copy(data.Scan0, image, 0, image.Length);
 
-                            gif.AddFrame(image, rect, Convert.ToInt32(fr.Delay), false);
+                            gif.AddFrame(image, rect, fr.Delay, false);
                             bitmap.UnlockBits(data);
                         }
                     }
@@ -87,7 +87,7 @@ namespace GifClient.Util
             {
                 allDelay += 1; //时间累加 
                 //allDelay时间内组成图片的素材
-                var list = pairs.Where(o => o.Start <= allDelay && allDelay <= o.End).OrderByDescending(o => o.Start).GroupBy(o => o.Index, group => group)
+                var list = pairs.Where(o => o.Start <= allDelay && allDelay <= o.End).OrderByDescending(o => o.Start).GroupBy(o => o.Index)
                     .SelectMany(x => x).ToList();
                 //重新计算allDelay allDelay取allDelay时内各个图形素材中持续最小的值（即保证每个画面正确）
                 allDelay = list.Min(o => o.End);
@@ -108,7 +108,7 @@ namespace GifClient.Util
             return baseFrames;
         }
 
-        private List<FramePar> LayoutTypeDe(string layoutType, List<PzLayItem> items)
+        private List<FramePar> DecodeLayout(string layoutType, List<PzLayItem> items)
         {
             List<FramePar> list = new List<FramePar>();
             switch (layoutType)
@@ -116,8 +116,8 @@ namespace GifClient.Util
                 case "00":
                 case "01":
                     {
-                        list.AddRange(De(items[0], 0));
-                        list.AddRange(De(items[1], 1));
+                        list.AddRange(DecodeCell(items[0], 0));
+                        list.AddRange(DecodeCell(items[1], 1));
                     }
                     break;
                 case "02":
@@ -127,9 +127,9 @@ namespace GifClient.Util
                 case "07":
                 case "08":
                     {
-                        list.AddRange(De(items[0], 0));
-                        list.AddRange(De(items[1], 1));
-                        list.AddRange(De(items[2], 2));
+                        list.AddRange(DecodeCell(items[0], 0));
+                        list.AddRange(DecodeCell(items[1], 1));
+                        list.AddRange(DecodeCell(items[2], 2));
                     }
                     break;
 
@@ -138,33 +138,33 @@ namespace GifClient.Util
                 case "06":
                 case "09":
                     {
-                        list.AddRange(De(items[0], 0));
-                        list.AddRange(De(items[1], 1));
-                        list.AddRange(De(items[2], 2));
-                        list.AddRange(De(items[3], 3));
+                        list.AddRange(DecodeCell(items[0], 0));
+                        list.AddRange(DecodeCell(items[1], 1));
+                        list.AddRange(DecodeCell(items[2], 2));
+                        list.AddRange(DecodeCell(items[3], 3));
                     }
                     break;
                 case "12":
                     {
-                        list.AddRange(De(items[0], 0));
-                        list.AddRange(De(items[1], 1));
-                        list.AddRange(De(items[2], 2));
-                        list.AddRange(De(items[3], 3));
-                        list.AddRange(De(items[4], 4));
-                        list.AddRange(De(items[5], 5));
+                        list.AddRange(DecodeCell(items[0], 0));
+                        list.AddRange(DecodeCell(items[1], 1));
+                        list.AddRange(DecodeCell(items[2], 2));
+                        list.AddRange(DecodeCell(items[3], 3));
+                        list.AddRange(DecodeCell(items[4], 4));
+                        list.AddRange(DecodeCell(items[5], 5));
                     }
                     break;
                 case "13":
                     {
-                        list.AddRange(De(items[0], 0));
-                        list.AddRange(De(items[1], 1));
-                        list.AddRange(De(items[2], 2));
-                        list.AddRange(De(items[3], 3));
-                        list.AddRange(De(items[4], 4));
-                        list.AddRange(De(items[5], 5));
-                        list.AddRange(De(items[6], 6));
-                        list.AddRange(De(items[7], 7));
-                        list.AddRange(De(items[8], 8));
+                        list.AddRange(DecodeCell(items[0], 0));
+                        list.AddRange(DecodeCell(items[1], 1));
+                        list.AddRange(DecodeCell(items[2], 2));
+                        list.AddRange(DecodeCell(items[3], 3));
+                        list.AddRange(DecodeCell(items[4], 4));
+                        list.AddRange(DecodeCell(items[5], 5));
+                        list.AddRange(DecodeCell(items[6], 6));
+                        list.AddRange(DecodeCell(items[7], 7));
+                        list.AddRange(DecodeCell(items[8], 8));
                     }
                     break;
             }
@@ -182,31 +182,20 @@ namespace GifClient.Util
                     }
                     else
                     {
-                        var _max = f.Max(o => o.End);
-                        int numIndex = f[0].Index;
-                        int numAngle = f[0].Angle;
-                        string numFileName = f[0].FileName;
-                        float numX = f[0].X;
-                        float numY = f[0].Y;
-                        float numH = f[0].H;
-                        float numW = f[0].W;
-                        float numScale = f[0].Scale;
-                        bool numIsStatic = f[0].IsStatic;
-                        int numStart = _max + 1;
-                        int numEnd = max.End;
+                        var lastEnd = f.Max(o => o.End);
                         list.Add(new FramePar()
                         {
-                            Index = numIndex,
-                            Angle = numAngle,
-                            FileName = numFileName,
-                            X = numX,
-                            Y = numY,
-                            H = numH,
-                            W = numW,
-                            Scale = numScale,
-                            IsStatic = numIsStatic,
-                            End = numEnd,
-                            Start = numStart
+                            Index = f[0].Index,
+                            Angle = f[0].Angle,
+                            FileName = f[0].FileName,
+                            X = f[0].X,
+                            Y = f[0].Y,
+                            H = f[0].H,
+                            W = f[0].W,
+                            Scale = f[0].Scale,
+                            IsStatic = f[0].IsStatic,
+                            End = max.End,
+                            Start = lastEnd + 1
                         });
                     }
                 }
@@ -217,12 +206,12 @@ namespace GifClient.Util
         /// <summary>
         /// 解析gif中序列帧缓存的目录 每个帧的时间
         /// </summary>
-        private List<FramePar> De(PzLayItem item, int index)
+        private List<FramePar> DecodeCell(PzLayItem item, int index)
         {
             List<FramePar> list = new List<FramePar>();
             if (item.IsGif)
             {
-                int index_delay = 0;
+                int elapsed = 0;
                 GifDecoder decoder = new GifDecoder(item.FileName);
                 for (int i = 0; i < decoder.FrameCount; i++)
                 {
@@ -239,10 +228,10 @@ namespace GifClient.Util
                         Scale = (float)item.ImgScale,
                         Angle = (int)item.Angle,
                         FileName = file,
-                        Start = index_delay + (i == 0 ? 0 : 1),
-                        End = index_delay + gifDelay
+                        Start = elapsed + (i == 0 ? 0 : 1),
+                        End = elapsed + gifDelay
                     });
-                    index_delay += gifDelay;
+                    elapsed += gifDelay;
                 }
             }
             else
@@ -343,16 +332,16 @@ namespace GifClient.Util
             using (var source = SKBitmap.Decode(fileName))
             {
                 //旋转角度的数学计算
-                var radius = angle * Math.PI / 180;
-                var cos = (float)Math.Abs(Math.Sin(radius));
-                var sin = (float)Math.Abs(Math.Cos(radius));
+                var radians = angle * Math.PI / 180;
+                var sin = (float)Math.Abs(Math.Sin(radians));
+                var cos = (float)Math.Abs(Math.Cos(radians));
                 int wpic = source.Width;
                 int hpic = source.Height;
-                int newWidth = (int)(sin * wpic + cos * hpic);
-                int newHeight = (int)(sin * hpic + cos * wpic);
+                int newWidth = (int)(cos * wpic + sin * hpic);
+                int newHeight = (int)(cos * hpic + sin * wpic);
 
-                var _target = new SKBitmap(newWidth, newHeight, false);
-                using (var canvas = new SKCanvas(_target))
+                var target = new SKBitmap(newWidth, newHeight, false);
+                using (var canvas = new SKCanvas(target))
                 {
                     //旋转
                     canvas.Translate(newWidth / 2, newHeight / 2);
@@ -362,7 +351,7 @@ namespace GifClient.Util
                     //绘图
                     canvas.DrawBitmap(source,new SKPoint());
                 }
-                return _target;
+                return target;
             }
         }
 
@@ -378,12 +367,12 @@ namespace GifClient.Util
                 using (var canvas = new SKCanvas(bitmap))
                 {
                     //重新计算分割块宽高(去4个边框 4个中间边框)
-                    float imgBorder_w = (imgw - border * 3) / 2f;
-                    float imgBorder_h = imgh - border * 2;
+                    float cellW = (imgw - border * 3) / 2f;
+                    float cellH = imgh - border * 2;
                     var path1 = new SKPath();//左
-                    path1.AddRect(SKRect.Create(border, border, imgBorder_w, imgBorder_h), SKPathDirection.Clockwise);
+                    path1.AddRect(SKRect.Create(border, border, cellW, cellH), SKPathDirection.Clockwise);
                     var path2 = new SKPath();//右
-                    path2.AddRect(SKRect.Create(border + imgBorder_w + border, border, imgBorder_w, imgBorder_h), SKPathDirection.Clockwise);
+                    path2.AddRect(SKRect.Create(border + cellW + border, border, cellW, cellH), SKPathDirection.Clockwise);
                     DrawColRow(list, 0, canvas, path1, scale);
                     DrawColRow(list, 1, canvas, path2, scale);
                     skPathAll = skPathAll.Op(path1, SKPathOp.Difference);
@@ -412,12 +401,12 @@ namespace GifClient.Util
                 using (var canvas = new SKCanvas(bitmap))
                 {
                     //重新计算分割块宽高(去4个边框 3个中间边框)
-                    float imgBorder_w = imgw - border * 2;
-                    float imgBorder_h = (imgh - border * 3) / 2f;
+                    float cellW = imgw - border * 2;
+                    float cellH = (imgh - border * 3) / 2f;
                     var path1 = new SKPath();//上
-                    path1.AddRect(SKRect.Create(border, border, imgBorder_w, imgBorder_h), SKPathDirection.Clockwise);
+                    path1.AddRect(SKRect.Create(border, border, cellW, cellH), SKPathDirection.Clockwise);
                     var path2 = new SKPath();//下
-                    path2.AddRect(SKRect.Create(border, border + imgBorder_h + border, imgBorder_w, imgBorder_h), SKPathDirection.Clockwise);
+                    path2.AddRect(SKRect.Create(border, border + cellH + border, cellW, cellH), SKPathDirection.Clockwise);
 
                     DrawColRow(list, 0, canvas, path1, scale);
                     DrawColRow(list, 1, canvas, path2, scale);
@@ -447,15 +436,15 @@ namespace GifClient.Util
                 using (var canvas = new SKCanvas(bitmap))
                 {
                     //重新计算分割块宽高(去4个边框 5个中间边框)
-                    float imgBorder_w1 = (imgw - border * 3) / 2f;
-                    float imgBorder_w1_1 = (imgh - border * 3) / 2f;
-                    float imgBorder_h1 = imgh - border * 2;
+                    float cellW = (imgw - border * 3) / 2f;
+                    float cellH = (imgh - border * 3) / 2f;
+                    float fullH = imgh - border * 2;
                     var path1 = new SKPath();//左
-                    path1.AddRect(SKRect.Create(border, border, imgBorder_w1, imgBorder_h1), SKPathDirection.Clockwise);
+                    path1.AddRect(SKRect.Create(border, border, cellW, fullH), SKPathDirection.Clockwise);
                     var path2 = new SKPath();//右上
-                    path2.AddRect(SKRect.Create(border + imgBorder_w1 + border, border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path2.AddRect(SKRect.Create(border + cellW + border, border, cellW, cellH), SKPathDirection.Clockwise);
                     var path3 = new SKPath();//右下
-                    path3.AddRect(SKRect.Create(border + imgBorder_w1 + border, border + imgBorder_w1_1 + border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path3.AddRect(SKRect.Create(border + cellW + border, border + cellH + border, cellW, cellH), SKPathDirection.Clockwise);
                     DrawColRow(list, 0, canvas, path1, scale);
                     DrawColRow(list, 1, canvas, path2, scale);
                     DrawColRow(list, 2, canvas, path3, scale);
@@ -482,19 +471,19 @@ namespace GifClient.Util
             SKPath skPathAll = new SKPath();
             skPathAll.AddRect(SKRect.Create(0, 0, imgw, imgh), SKPathDirection.Clockwise);
             //重新计算分割块宽高(去4个边框 5个中间边框)
-            float imgBorder_w1 = (imgw - border * 3) / 2f;
-            float imgBorder_h1 = imgh - border * 2;
-            float imgBorder_w1_1 = (imgh - border * 3) / 2f;
+            float cellW = (imgw - border * 3) / 2f;
+            float fullH = imgh - border * 2;
+            float cellH = (imgh - border * 3) / 2f;
             using (var bitmap = new SKBitmap(imgw, imgh))
             {
                 using (var canvas = new SKCanvas(bitmap))
                 {
                     var path1 = new SKPath();//左上
-                    path1.AddRect(SKRect.Create(border, border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path1.AddRect(SKRect.Create(border, border, cellW, cellH), SKPathDirection.Clockwise);
                     var path2 = new SKPath();//右
-                    path2.AddRect(SKRect.Create(border + imgBorder_w1 + border, border, imgBorder_w1, imgBorder_h1), SKPathDirection.Clockwise);
+                    path2.AddRect(SKRect.Create(border + cellW + border, border, cellW, fullH), SKPathDirection.Clockwise);
                     var path3 = new SKPath();//左下
-                    path3.AddRect(SKRect.Create(border, border + imgBorder_w1_1 + border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path3.AddRect(SKRect.Create(border, border + cellH + border, cellW, cellH), SKPathDirection.Clockwise);
                     DrawColRow(list, 0, canvas, path1, scale);
                     DrawColRow(list, 1, canvas, path2, scale);
                     DrawColRow(list, 2, canvas, path3, scale);
@@ -522,19 +511,19 @@ namespace GifClient.Util
             SKPath skPathAll = new SKPath();
             skPathAll.AddRect(SKRect.Create(0, 0, imgw, imgh), SKPathDirection.Clockwise);
             //重新计算分割块宽高(去4个边框 5个中间边框)
-            float imgBorder_w1 = (imgw - border * 3) / 2f;
-            float imgBorder_1 = imgw - border * 2;
-            float imgBorder_w1_1 = (imgh - border * 3) / 2f;
+            float cellW = (imgw - border * 3) / 2f;
+            float fullW = imgw - border * 2;
+            float cellH = (imgh - border * 3) / 2f;
             using (var bitmap = new SKBitmap(imgw, imgh))
             {
                 using (var canvas = new SKCanvas(bitmap))
                 {
                     var path1 = new SKPath();//上
-                    path1.AddRect(SKRect.Create(border, border, imgBorder_1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path1.AddRect(SKRect.Create(border, border, fullW, cellH), SKPathDirection.Clockwise);
                     var path2 = new SKPath();//左下
-                    path2.AddRect(SKRect.Create(border, border + imgBorder_w1_1 + border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path2.AddRect(SKRect.Create(border, border + cellH + border, cellW, cellH), SKPathDirection.Clockwise);
                     var path3 = new SKPath();//右下
-                    path3.AddRect(SKRect.Create(border + imgBorder_w1 + border, border + imgBorder_w1_1 + border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path3.AddRect(SKRect.Create(border + cellW + border, border + cellH + border, cellW, cellH), SKPathDirection.Clockwise);
                     DrawColRow(list, 0, canvas, path1, scale);
                     DrawColRow(list, 1, canvas, path2, scale);
                     DrawColRow(list, 2, canvas, path3, scale);
@@ -567,15 +556,15 @@ namespace GifClient.Util
                 using (var canvas = new SKCanvas(bitmap))
                 {
                     //重新计算分割块宽高(去4个边框 5个中间边框  由于重新计算path取值需核对每次的具体数据)
-                    float imgBorder_w1 = (imgw - border * 3) / 2f;
-                    float imgBorder_1 = imgw - border * 2;
-                    float imgBorder_w1_1 = (imgh - border * 3) / 2f;
+                    float cellW = (imgw - border * 3) / 2f;
+                    float fullW = imgw - border * 2;
+                    float cellH = (imgh - border * 3) / 2f;
                     var path1 = new SKPath();//左上
-                    path1.AddRect(SKRect.Create(border, border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path1.AddRect(SKRect.Create(border, border, cellW, cellH), SKPathDirection.Clockwise);
                     var path2 = new SKPath();//右上
-                    path2.AddRect(SKRect.Create(path1.Bounds.Right + border, border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path2.AddRect(SKRect.Create(path1.Bounds.Right + border, border, cellW, cellH), SKPathDirection.Clockwise);
                     var path3 = new SKPath();//下
-                    path3.AddRect(SKRect.Create(border, path1.Bounds.Bottom + border, imgBorder_1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path3.AddRect(SKRect.Create(border, path1.Bounds.Bottom + border, fullW, cellH), SKPathDirection.Clockwise);
                     DrawColRow(list, 0, canvas, path1, scale);
                     DrawColRow(list, 1, canvas, path2, scale);
                     DrawColRow(list, 2, canvas, path3, scale);
@@ -607,16 +596,16 @@ namespace GifClient.Util
                 using (var canvas = new SKCanvas(bitmap))
                 {
                     //重新计算分割块宽高(去4个边框 5个中间边框  由于重新计算path取值需核对每次的具体数据)
-                    float imgBorder_w1 = (imgw - border * 3) / 2f;
-                    float imgBorder_w1_1 = (imgh - border * 3) / 2f;
+                    float cellW = (imgw - border * 3) / 2f;
+                    float cellH = (imgh - border * 3) / 2f;
                     var path1 = new SKPath();//左上
-                    path1.AddRect(SKRect.Create(border, border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path1.AddRect(SKRect.Create(border, border, cellW, cellH), SKPathDirection.Clockwise);
                     var path2 = new SKPath();//右上
-                    path2.AddRect(SKRect.Create(border + imgBorder_w1 + border, border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path2.AddRect(SKRect.Create(border + cellW + border, border, cellW, cellH), SKPathDirection.Clockwise);
                     var path3 = new SKPath();//左下
-                    path3.AddRect(SKRect.Create(border, border + imgBorder_w1_1 + border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path3.AddRect(SKRect.Create(border, border + cellH + border, cellW, cellH), SKPathDirection.Clockwise);
                     var path4 = new SKPath();//右下
-                    path4.AddRect(SKRect.Create(border + imgBorder_w1 + border, border + imgBorder_w1_1 + border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path4.AddRect(SKRect.Create(border + cellW + border, border + cellH + border, cellW, cellH), SKPathDirection.Clockwise);
                     DrawColRow(list, 0, canvas, path1, scale);
                     DrawColRow(list, 1, canvas, path2, scale);
                     DrawColRow(list, 2, canvas, path3, scale);
@@ -651,14 +640,14 @@ namespace GifClient.Util
                 using (var canvas = new SKCanvas(bitmap))
                 {
                     //重新计算分割块宽高(去4个边框 5个中间边框  由于重新计算path取值需核对每次的具体数据)
-                    float imgBorder_w1 = imgw - border * 2;
-                    float imgBorder_w1_1 = (imgh - border * 4) / 3f;
+                    float cellW = imgw - border * 2;
+                    float cellH = (imgh - border * 4) / 3f;
                     var path1 = new SKPath();//上
-                    path1.AddRect(SKRect.Create(border, border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path1.AddRect(SKRect.Create(border, border, cellW, cellH), SKPathDirection.Clockwise);
                     var path2 = new SKPath();//中
-                    path2.AddRect(SKRect.Create(border, path1.Bounds.Bottom + border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path2.AddRect(SKRect.Create(border, path1.Bounds.Bottom + border, cellW, cellH), SKPathDirection.Clockwise);
                     var path3 = new SKPath();//下
-                    path3.AddRect(SKRect.Create(border, path2.Bounds.Bottom + border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path3.AddRect(SKRect.Create(border, path2.Bounds.Bottom + border, cellW, cellH), SKPathDirection.Clockwise);
                     DrawColRow(list, 0, canvas, path1, scale);
                     DrawColRow(list, 1, canvas, path2, scale);
                     DrawColRow(list, 2, canvas, path3, scale);
@@ -690,14 +679,14 @@ namespace GifClient.Util
                 using (var canvas = new SKCanvas(bitmap))
                 {
                     //重新计算分割块宽高(去4个边框 5个中间边框  由于重新计算path取值需核对每次的具体数据)
-                    float imgBorder_w1 = (imgw - border * 4) / 3f;
-                    float imgBorder_w1_1 = imgh - border * 2;
+                    float cellW = (imgw - border * 4) / 3f;
+                    float cellH = imgh - border * 2;
                     var path1 = new SKPath();//左
-                    path1.AddRect(SKRect.Create(border, border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path1.AddRect(SKRect.Create(border, border, cellW, cellH), SKPathDirection.Clockwise);
                     var path2 = new SKPath();//中
-                    path2.AddRect(SKRect.Create(path1.Bounds.Right + border, border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path2.AddRect(SKRect.Create(path1.Bounds.Right + border, border, cellW, cellH), SKPathDirection.Clockwise);
                     var path3 = new SKPath();//右
-                    path3.AddRect(SKRect.Create(path2.Bounds.Right + border, border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path3.AddRect(SKRect.Create(path2.Bounds.Right + border, border, cellW, cellH), SKPathDirection.Clockwise);
                     DrawColRow(list, 0, canvas, path1, scale);
                     DrawColRow(list, 1, canvas, path2, scale);
                     DrawColRow(list, 2, canvas, path3, scale);
@@ -729,16 +718,16 @@ namespace GifClient.Util
                 using (var canvas = new SKCanvas(bitmap))
                 {
                     //重新计算分割块宽高(去4个边框 5个中间边框  由于重新计算path取值需核对每次的具体数据)
-                    float imgBorder_w1 = (imgw - border * 3) / 3f;
-                    float imgBorder_w1_1 = (imgh - border * 3) / 2f;
+                    float cellW = (imgw - border * 3) / 3f;
+                    float cellH = (imgh - border * 3) / 2f;
                     var path1 = new SKPath();//左上
-                    path1.AddRect(SKRect.Create(border, border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path1.AddRect(SKRect.Create(border, border, cellW, cellH), SKPathDirection.Clockwise);
                     var path2 = new SKPath();//右上
-                    path2.AddRect(SKRect.Create(border + imgBorder_w1 + border, border, imgBorder_w1 * 2, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path2.AddRect(SKRect.Create(border + cellW + border, border, cellW * 2, cellH), SKPathDirection.Clockwise);
                     var path3 = new SKPath();//左下
-                    path3.AddRect(SKRect.Create(border, border + imgBorder_w1_1 + border, imgBorder_w1 * 2, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path3.AddRect(SKRect.Create(border, border + cellH + border, cellW * 2, cellH), SKPathDirection.Clockwise);
                     var path4 = new SKPath();//右下
-                    path4.AddRect(SKRect.Create(border + imgBorder_w1 * 2 + border, border + imgBorder_w1_1 + border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path4.AddRect(SKRect.Create(border + cellW * 2 + border, border + cellH + border, cellW, cellH), SKPathDirection.Clockwise);
                     DrawColRow(list, 0, canvas, path1, scale);
                     DrawColRow(list, 1, canvas, path2, scale);
                     DrawColRow(list, 2, canvas, path3, scale);
@@ -773,16 +762,16 @@ namespace GifClient.Util
                 using (var canvas = new SKCanvas(bitmap))
                 {
                     //重新计算分割块宽高(去4个边框 5个中间边框  由于重新计算path取值需核对每次的具体数据)
-                    float imgBorder_w1 = imgw - border * 2;
-                    float imgBorder_w1_1 = (imgh - border * 5) / 4f;
+                    float cellW = imgw - border * 2;
+                    float cellH = (imgh - border * 5) / 4f;
                     var path1 = new SKPath();//上1
-                    path1.AddRect(SKRect.Create(border, border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path1.AddRect(SKRect.Create(border, border, cellW, cellH), SKPathDirection.Clockwise);
                     var path2 = new SKPath();//中2
-                    path2.AddRect(SKRect.Create(border, path1.Bounds.Bottom + +border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path2.AddRect(SKRect.Create(border, path1.Bounds.Bottom + border, cellW, cellH), SKPathDirection.Clockwise);
                     var path3 = new SKPath();//中3
-                    path3.AddRect(SKRect.Create(border, path2.Bounds.Bottom + +border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path3.AddRect(SKRect.Create(border, path2.Bounds.Bottom + border, cellW, cellH), SKPathDirection.Clockwise);
                     var path4 = new SKPath();//下4
-                    path4.AddRect(SKRect.Create(border, path3.Bounds.Bottom + +border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path4.AddRect(SKRect.Create(border, path3.Bounds.Bottom + border, cellW, cellH), SKPathDirection.Clockwise);
                     DrawColRow(list, 0, canvas, path1, scale);
                     DrawColRow(list, 1, canvas, path2, scale);
                     DrawColRow(list, 2, canvas, path3, scale);
@@ -817,16 +806,16 @@ namespace GifClient.Util
                 using (var canvas = new SKCanvas(bitmap))
                 {
                     //重新计算分割块宽高(去4个边框 5个中间边框  由于重新计算path取值需核对每次的具体数据)
-                    float imgBorder_w1 = (imgw - border * 5) / 4f;
-                    float imgBorder_w1_1 = imgh - border * 2;
+                    float cellW = (imgw - border * 5) / 4f;
+                    float cellH = imgh - border * 2;
                     var path1 = new SKPath();//左1
-                    path1.AddRect(SKRect.Create(border, border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path1.AddRect(SKRect.Create(border, border, cellW, cellH), SKPathDirection.Clockwise);
                     var path2 = new SKPath();//中2
-                    path2.AddRect(SKRect.Create(path1.Bounds.Right + border, border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path2.AddRect(SKRect.Create(path1.Bounds.Right + border, border, cellW, cellH), SKPathDirection.Clockwise);
                     var path3 = new SKPath();//中3
-                    path3.AddRect(SKRect.Create(path2.Bounds.Right + border, border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path3.AddRect(SKRect.Create(path2.Bounds.Right + border, border, cellW, cellH), SKPathDirection.Clockwise);
                     var path4 = new SKPath();//右4
-                    path4.AddRect(SKRect.Create(path3.Bounds.Right + border, border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path4.AddRect(SKRect.Create(path3.Bounds.Right + border, border, cellW, cellH), SKPathDirection.Clockwise);
                     DrawColRow(list, 0, canvas, path1, scale);
                     DrawColRow(list, 1, canvas, path2, scale);
                     DrawColRow(list, 2, canvas, path3, scale);
@@ -861,20 +850,20 @@ namespace GifClient.Util
                 using (var canvas = new SKCanvas(bitmap))
                 {
                     //重新计算分割块宽高(去4个边框 5个中间边框  由于重新计算path取值需核对每次的具体数据)
-                    float imgBorder_w1 = (imgw - border * 3) / 2f;
-                    float imgBorder_w1_1 = (imgh - border * 4) / 3f;
+                    float cellW = (imgw - border * 3) / 2f;
+                    float cellH = (imgh - border * 4) / 3f;
                     var path1 = new SKPath();//左上
-                    path1.AddRect(SKRect.Create(border, border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path1.AddRect(SKRect.Create(border, border, cellW, cellH), SKPathDirection.Clockwise);
                     var path2 = new SKPath();//右上
-                    path2.AddRect(SKRect.Create(path1.Bounds.Right + border, border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path2.AddRect(SKRect.Create(path1.Bounds.Right + border, border, cellW, cellH), SKPathDirection.Clockwise);
                     var path3 = new SKPath();//左中
-                    path3.AddRect(SKRect.Create(border, path1.Bounds.Bottom + border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path3.AddRect(SKRect.Create(border, path1.Bounds.Bottom + border, cellW, cellH), SKPathDirection.Clockwise);
                     var path4 = new SKPath();//右中
-                    path4.AddRect(SKRect.Create(path2.Bounds.Left, path3.Bounds.Top, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path4.AddRect(SKRect.Create(path2.Bounds.Left, path3.Bounds.Top, cellW, cellH), SKPathDirection.Clockwise);
                     var path5 = new SKPath();//左下
-                    path5.AddRect(SKRect.Create(border, path3.Bounds.Bottom + +border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path5.AddRect(SKRect.Create(border, path3.Bounds.Bottom + border, cellW, cellH), SKPathDirection.Clockwise);
                     var path6 = new SKPath();//右下
-                    path6.AddRect(SKRect.Create(path4.Bounds.Left, path5.Bounds.Top, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path6.AddRect(SKRect.Create(path4.Bounds.Left, path5.Bounds.Top, cellW, cellH), SKPathDirection.Clockwise);
                     DrawColRow(list, 0, canvas, path1, scale);
                     DrawColRow(list, 1, canvas, path2, scale);
                     DrawColRow(list, 2, canvas, path3, scale);
@@ -915,26 +904,26 @@ namespace GifClient.Util
                 using (var canvas = new SKCanvas(bitmap))
                 {
                     //重新计算分割块宽高(去4个边框 5个中间边框  由于重新计算path取值需核对每次的具体数据)
-                    float imgBorder_w1 = (imgw - border * 4) / 3f;
-                    float imgBorder_w1_1 = (imgh - border * 4) / 3f;
+                    float cellW = (imgw - border * 4) / 3f;
+                    float cellH = (imgh - border * 4) / 3f;
                     var path1 = new SKPath();//1
-                    path1.AddRect(SKRect.Create(border, border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path1.AddRect(SKRect.Create(border, border, cellW, cellH), SKPathDirection.Clockwise);
                     var path2 = new SKPath();//2
-                    path2.AddRect(SKRect.Create(path1.Bounds.Right + border, border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path2.AddRect(SKRect.Create(path1.Bounds.Right + border, border, cellW, cellH), SKPathDirection.Clockwise);
                     var path3 = new SKPath();//3
-                    path3.AddRect(SKRect.Create(path2.Bounds.Right + border, border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path3.AddRect(SKRect.Create(path2.Bounds.Right + border, border, cellW, cellH), SKPathDirection.Clockwise);
                     var path4 = new SKPath();//4
-                    path4.AddRect(SKRect.Create(border, path1.Bounds.Bottom + border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path4.AddRect(SKRect.Create(border, path1.Bounds.Bottom + border, cellW, cellH), SKPathDirection.Clockwise);
                     var path5 = new SKPath();//5
-                    path5.AddRect(SKRect.Create(path2.Bounds.Left, path4.Bounds.Top, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path5.AddRect(SKRect.Create(path2.Bounds.Left, path4.Bounds.Top, cellW, cellH), SKPathDirection.Clockwise);
                     var path6 = new SKPath();//6
-                    path6.AddRect(SKRect.Create(path3.Bounds.Left, path4.Bounds.Top, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path6.AddRect(SKRect.Create(path3.Bounds.Left, path4.Bounds.Top, cellW, cellH), SKPathDirection.Clockwise);
                     var path7 = new SKPath();//7
-                    path7.AddRect(SKRect.Create(border, path4.Bounds.Bottom + border, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path7.AddRect(SKRect.Create(border, path4.Bounds.Bottom + border, cellW, cellH), SKPathDirection.Clockwise);
                     var path8 = new SKPath();//8
-                    path8.AddRect(SKRect.Create(path2.Bounds.Left, path7.Bounds.Top, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path8.AddRect(SKRect.Create(path2.Bounds.Left, path7.Bounds.Top, cellW, cellH), SKPathDirection.Clockwise);
                     var path9 = new SKPath();//9
-                    path9.AddRect(SKRect.Create(path3.Bounds.Left, path7.Bounds.Top, imgBorder_w1, imgBorder_w1_1), SKPathDirection.Clockwise);
+                    path9.AddRect(SKRect.Create(path3.Bounds.Left, path7.Bounds.Top, cellW, cellH), SKPathDirection.Clockwise);
                     DrawColRow(list, 0, canvas, path1, scale);
                     DrawColRow(list, 1, canvas, path2, scale);
                     DrawColRow(list, 2, canvas, path3, scale);

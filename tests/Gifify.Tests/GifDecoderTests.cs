@@ -5,7 +5,7 @@ namespace Gifify.Tests;
 
 public class GifDecoderTests
 {
-    // PzUtil.De hands every GIF cell to GifDecoder: each frame must be the whole picture at that moment, with its own delay
+    // PzUtil.DecodeCell hands every GIF cell to GifDecoder: each frame must be the whole picture at that moment, with its own delay
     [Fact]
     public void GetFrame_writes_each_whole_frame_and_returns_its_delay()
     {
