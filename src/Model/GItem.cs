@@ -108,8 +108,8 @@ namespace GifClient.Model
                 H = Convert.ToInt32(W * imgWratio);
             }
             //計算左上Margin
-            X = Convert.ToInt32((cWidth - W) / 2);
-            Y = Convert.ToInt32((cHeight - H) / 2);
+            X = (cWidth - W) / 2;
+            Y = (cHeight - H) / 2;
         }
 
         /// <summary>

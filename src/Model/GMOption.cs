@@ -30,7 +30,7 @@ namespace GifClient.Model
         /// <summary>
         /// 按宽高比和最长边算出输出尺寸、缩放比例和圆形半径
         /// </summary>
-        public void JSWH(WidthHeightRatio ratio, int maxSide)
+        public void ComputeOutputSize(WidthHeightRatio ratio, int maxSide)
         {
             //该宽高比下的画布（与 GenerateViewModel 切换比例时的画布一致）
             double cw = Width;

@@ -20,7 +20,7 @@ namespace GifClient.Util
     {
         public void Generate(GMOption option, string save, int quality, string dir)
         {
-            var frames = option.Items.Select<GItem, AFrame>(o => new AFrame
+            var frames = option.Items.Select(o => new AFrame
             {
                 Angle = o.Angle,
                 FlipY = o.FlipY,
@@ -125,7 +125,7 @@ namespace GifClient.Util
         {
             frames = CountMinFrames(frames, 4, false);
             float[] zf = new float[] { 1f, 1.15f, 1.3f,1.15F };
-            SKRect Rect = new SKRect((float)lay.X, (float)lay.Y, (float)(lay.X + lay.W), (float)(lay.Y + lay.H));
+            SKRect rect = new SKRect((float)lay.X, (float)lay.Y, (float)(lay.X + lay.W), (float)(lay.Y + lay.H));
             for (int i = 0; i < frames.Count; i++)
             {
                 Alay text = new Alay
@@ -138,7 +138,7 @@ namespace GifClient.Util
                     Text = lay.Text,
                     FontWeight = lay.FontWeight.ToOpenTypeWeight(),
                     Color = lay.Color.ToString(),
-                    Rect = Rect,
+                    Rect = rect,
                 };
                 text.FontSize *= zf[i % 4];
                 text.Rect.Inflate(Convert.ToInt32(lay.W * zf[i % 4]), Convert.ToInt32(lay.H * zf[i % 4]));
@@ -153,7 +153,7 @@ namespace GifClient.Util
             if (shake < 3) shake = 3;
             int[] shakes = new int[] { 0, 0, -shake, 0, shake, 0, -shake, 0 };
             frames = CountMinFrames(frames, 4, false);
-            SKRect Rect = new SKRect((float)lay.X, (float)lay.Y, (float)(lay.X + lay.W), (float)(lay.Y + lay.H));
+            SKRect rect = new SKRect((float)lay.X, (float)lay.Y, (float)(lay.X + lay.W), (float)(lay.Y + lay.H));
             for (int i = 0; i < frames.Count; i++)
             {
                 int shk;
@@ -194,7 +194,7 @@ namespace GifClient.Util
                     Text = lay.Text,
                     FontWeight = lay.FontWeight.ToOpenTypeWeight(),
                     Color = lay.Color.ToString(),
-                    Rect = Rect,
+                    Rect = rect,
                     OX = ox,
                     OY = oy,
                 };
@@ -207,7 +207,7 @@ namespace GifClient.Util
         {
             bool[] isTwinkle = new bool[] { false, true, true, true, false };
             frames = CountMinFrames(frames, 5, false);
-            SKRect Rect = new SKRect((float)lay.X, (float)lay.Y, (float)(lay.X + lay.W), (float)(lay.Y + lay.H));
+            SKRect rect = new SKRect((float)lay.X, (float)lay.Y, (float)(lay.X + lay.W), (float)(lay.Y + lay.H));
             for (int i = 0; i < frames.Count; i++)
             {
                 Alay text = new Alay
@@ -220,7 +220,7 @@ namespace GifClient.Util
                     Text = isTwinkle[i % 5] ? "" : lay.Text,
                     FontWeight = lay.FontWeight.ToOpenTypeWeight(),
                     Color = lay.Color.ToString(),
-                    Rect = Rect
+                    Rect = rect
                 };
                 frames[i].Alays.Add(text);
             }
@@ -229,7 +229,7 @@ namespace GifClient.Util
         static List<AFrame> TextLayGradients(List<AFrame> frames, GLayer lay)
         {
             frames = CountMinFrames(frames, 4, false);
-            SKRect Rect = new SKRect((float)lay.X, (float)lay.Y, (float)(lay.X + lay.W), (float)(lay.Y + lay.H));
+            SKRect rect = new SKRect((float)lay.X, (float)lay.Y, (float)(lay.X + lay.W), (float)(lay.Y + lay.H));
             for (int i = 0; i < frames.Count; i++)
             {
                 Alay text = new Alay
@@ -242,7 +242,7 @@ namespace GifClient.Util
                     Text = lay.Text,
                     FontWeight = lay.FontWeight.ToOpenTypeWeight(),
                     Color = lay.Color.ToString(),
-                    Rect = Rect,
+                    Rect = rect,
                     Effects = lay.Effects,
                     Index = i,
                 };
@@ -255,7 +255,7 @@ namespace GifClient.Util
         {
             frames = CountMinFrames(frames, lay.Text.Length* 2+2, false);
 
-            SKRect Rect = new SKRect((float)lay.X, (float)lay.Y, (float)(lay.X + lay.W), (float)(lay.Y + lay.H));
+            SKRect rect = new SKRect((float)lay.X, (float)lay.Y, (float)(lay.X + lay.W), (float)(lay.Y + lay.H));
             for (int i = 0; i < frames.Count; i += 2)
             {
                 Alay txt = new Alay
@@ -267,7 +267,7 @@ namespace GifClient.Util
                     FontSize = lay.FontSize,
                     FontWeight = lay.FontWeight.ToOpenTypeWeight(),
                     Color = lay.Color.ToString(),
-                    Rect = Rect,
+                    Rect = rect,
                     Effects = lay.Effects,
                     Index = i,
                 };
@@ -287,7 +287,7 @@ namespace GifClient.Util
         {
 
             frames = CountMinFrames(frames, lay.Text.Length, false);
-            SKRect Rect = new SKRect((float)lay.X, (float)lay.Y, (float)(lay.X + lay.W), (float)(lay.Y + lay.H));
+            SKRect rect = new SKRect((float)lay.X, (float)lay.Y, (float)(lay.X + lay.W), (float)(lay.Y + lay.H));
             for (int i = 0; i < frames.Count; i++)
             {
                 Alay text = new Alay
@@ -300,7 +300,7 @@ namespace GifClient.Util
                     Text = lay.Text,
                     FontWeight = lay.FontWeight.ToOpenTypeWeight(),
                     Color = lay.Color.ToString(),
-                    Rect = Rect,
+                    Rect = rect,
                     Effects = lay.Effects,
                     Index = i,
                 };
@@ -335,9 +335,9 @@ namespace GifClient.Util
                     SKImageInfo spec = new SKImageInfo(w, h, SKColorType.Rgba8888);
                     foreach (var item in frames)
                     {
-                        using (SKBitmap sKBitmap = new SKBitmap(spec))
+                        using (SKBitmap bitmap = new SKBitmap(spec))
                         {
-                            using (SKCanvas canvas = new SKCanvas(sKBitmap))
+                            using (SKCanvas canvas = new SKCanvas(bitmap))
                             {
                                 Background(canvas, bgColor, spec.Rect);
                                 DrawFrameBitmap(canvas, item.FileName, spec.Width, spec.Height, item.Angle, item.FlipX, item.FlipY, isRound);
@@ -380,7 +380,7 @@ namespace GifClient.Util
                                 }
                                 using (MemoryStream ns = new MemoryStream())
                                 {
-                                    sKBitmap.Encode(SKEncodedImageFormat.Png, quality).SaveTo(ns);
+                                    bitmap.Encode(SKEncodedImageFormat.Png, quality).SaveTo(ns);
                                     using (Bitmap image = new Bitmap(ns))
                                     {
                                         if (image.PixelFormat == System.Drawing.Imaging.PixelFormat.Format32bppArgb) channel = 4;
@@ -388,7 +388,7 @@ namespace GifClient.Util
                                         var data = image.LockBits(new Rectangle(0, 0, image.Width, image.Height), ImageLockMode.ReadOnly, image.PixelFormat);
                                         var bytes = new byte[image.Width * image.Height * channel];
                                         Marshal.Copy(data.Scan0, bytes, 0, bytes.Length);
-                                        gfile.AddFrame(bytes, rect, Convert.ToInt32(item.Delay), false);
+                                        gfile.AddFrame(bytes, rect, item.Delay, false);
                                         image.UnlockBits(data);
                                     }
                                 }
@@ -523,10 +523,10 @@ namespace GifClient.Util
                     })
                     {
                         paint.MaskFilter = SKMaskFilter.CreateBlur(SKBlurStyle.Normal, 2.5f);
-                        canvas.DrawText(lay.Text, lay.Rect.Left, Convert.ToSingle(lay.Rect.Top + paint.TextSize), paint);
-                        paint.Color = SKColor.Parse(lay.Color.ToString());
+                        canvas.DrawText(lay.Text, lay.Rect.Left, lay.Rect.Top + paint.TextSize, paint);
+                        paint.Color = SKColor.Parse(lay.Color);
                         paint.MaskFilter = null;
-                        canvas.DrawText(lay.Text, lay.Rect.Left, Convert.ToSingle(lay.Rect.Top + paint.TextSize), paint);
+                        canvas.DrawText(lay.Text, lay.Rect.Left, lay.Rect.Top + paint.TextSize, paint);
                     }
                 }
             }
@@ -536,7 +536,7 @@ namespace GifClient.Util
         {
             using var typeface = SKTypeface.FromFamilyName(lay.FontFamily, lay.FontWeight, 0, SKFontStyleSlant.Upright);
             using var font = new SKFont(typeface: typeface, size: lay.FontSize, scaleX: 1.0f, skewX: 0.0f);
-            using var paint = new SKPaint(font: font) { Color = SKColor.Parse(lay.Color.ToString()) };
+            using var paint = new SKPaint(font: font) { Color = SKColor.Parse(lay.Color) };
 
             var rc = lay.Rect;
             SKRect s = default;
@@ -564,7 +564,7 @@ namespace GifClient.Util
             {
                 using (SKFont font = new SKFont(typeface: typeface, size: lay.FontSize, scaleX: 1.0f, skewX: 0.0f))
                 {
-                    using SKPaint paint = new SKPaint(font: font) { Color = SKColor.Parse(lay.Color.ToString()), };
+                    using SKPaint paint = new SKPaint(font: font) { Color = SKColor.Parse(lay.Color), };
                     var r = lay.Rect;
                     SKRect s = default;
                     paint.MeasureText(lay.Text, ref s);
@@ -660,10 +660,10 @@ namespace GifClient.Util
         static void DrawFrameBitmap(SKCanvas canvas, string fileName,
             int w, int h, float angle = 0, bool flipx = false, bool flipy = false, bool isRound = false)
         {
-            using SKBitmap sKBitmap = SKBitmap.Decode(fileName);
-            var t = SKRectI.Create(w, h).AspectFit(sKBitmap.Info.Size);
+            using SKBitmap source = SKBitmap.Decode(fileName);
+            var t = SKRectI.Create(w, h).AspectFit(source.Info.Size);
             using var resizedBitmap = new SKBitmap(t.Width, t.Height,false);
-            sKBitmap.ScalePixels(resizedBitmap, SKFilterQuality.High);
+            source.ScalePixels(resizedBitmap, SKFilterQuality.High);
             canvas.Save();
             if (isRound)
             {

@@ -277,7 +277,7 @@ namespace GifClient.ViewModels
                 }
                 var quality = new int[] { 60, 80, 100 }[vm.Huazhi];
                 var maxS = new int[] { 240, 360, 450, 480, 750, 790 }[vm.Chicun];
-                option.JSWH(WidthHeightRatio.Original, maxS);
+                option.ComputeOutputSize(WidthHeightRatio.Original, maxS);
                 var gu = new ImgUtil();
                 gu.Generate(option, filename, quality, Config.Instance.TempDir);
 

@@ -599,7 +599,7 @@ namespace GifClient.ViewModels
                     option.Width = yanw;
                     option.Height = yanh;
                 }
-                option.JSWH(this.Ratio, maxS);
+                option.ComputeOutputSize(this.Ratio, maxS);
 
                 if (maxS == 1280)
                 {
