@@ -191,10 +191,10 @@ namespace GifClient.ViewModels
                     ButtonText2Show = true,
                     ButtonText1 = LanguageManager.CurrentLanguage["MsgButtonText1"] as string,
                     ButtonText2 = LanguageManager.CurrentLanguage["MsgButtonText2"] as string,
-                    CloseAction = new Action(async () =>
+                    CloseAction = async () =>
                     {
                         await _dialogCoordinator.HideMetroDialogAsync(this, dialog);
-                    })
+                    }
                 };
                 dialog.Content = new Views.MsgView { DataContext = vvm };
                 await _dialogCoordinator.ShowMetroDialogAsync(this, dialog);
@@ -222,10 +222,10 @@ namespace GifClient.ViewModels
             var dialog = new CustomDialog { DialogContentMargin = new GridLength(0), Background = System.Windows.Media.Brushes.Transparent };
             var vm = new SaveSettingViewModel
             {
-                CloseAction = new Action(async () =>
+                CloseAction = async () =>
                 {
                     await _dialogCoordinator.HideMetroDialogAsync(this, dialog);
-                })
+                }
             };
             vm.ChicunShow = Visibility.Visible;
             vm.HuazhiShow = Visibility.Visible;
@@ -239,10 +239,10 @@ namespace GifClient.ViewModels
             }
 
             var rvm = new ResultViewModel();
-            rvm.CloseAction = new Action(async () =>
+            rvm.CloseAction = async () =>
             {
                 await _dialogCoordinator.HideMetroDialogAsync(this, dialog);
-            });
+            };
             rvm.FileName = vm.FileName.Value;
             rvm.Outdir = vm.Outdir.Value;
             rvm.RunAction = () =>

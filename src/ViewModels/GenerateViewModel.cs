@@ -122,7 +122,7 @@ namespace GifClient.ViewModels
 
         public List<System.Windows.Media.FontFamily> FontFamilys { get; }
 
-        private int sindex;
+        private int previewIndex;
         private double actualHeight;
         public double ActualHeight { get { return actualHeight; } set { SetProperty(ref actualHeight, value); } }
 
@@ -200,8 +200,7 @@ namespace GifClient.ViewModels
                 Multiselect = true,
                 Filter = "Image|*.png;*.jpg;*.jpeg;*.bmp",
             };
-            var b = ofd.ShowDialog();
-            if (!b.GetValueOrDefault())
+            if (!ofd.ShowDialog().GetValueOrDefault())
             {
                 return;
             }
@@ -209,7 +208,7 @@ namespace GifClient.ViewModels
             await AddAsync(ofd.FileNames);
         }
 
-        private int i = 1;
+        private int fileNumber = 1;
         private async Task AddAsync(string[] files)
         {
             Loading = true;
@@ -223,7 +222,7 @@ namespace GifClient.ViewModels
             {
                 foreach (var f in files)
                 {
-                    var dest = Path.Combine(GModel.ProjectPath, $"{i++}.png");
+                    var dest = Path.Combine(GModel.ProjectPath, $"{fileNumber++}.png");
                     if (File.Exists(dest))
                     {
                         File.Delete(dest);
@@ -243,10 +242,10 @@ namespace GifClient.ViewModels
                             h = 1280;
                             w = Convert.ToInt32(h * bitmap.Width / Convert.ToSingle(bitmap.Height));
                         }
-                        using var bitmap1 = new Bitmap(bitmap, w, h);
+                        using var resized = new Bitmap(bitmap, w, h);
                         try
                         {
-                            bitmap1.Save(dest, ImageFormat.Png);
+                            resized.Save(dest, ImageFormat.Png);
                         }
                         catch (Exception ex)
                         {
@@ -273,7 +272,7 @@ namespace GifClient.ViewModels
                     GItem item;
                     if (!Init)
                     {
-                        yanw = w; yanh = h;
+                        sourceWidth = w; sourceHeight = h;
                         (double dw, double dh, double x, double y, _) = Utils.Scale(ActualWidth, ActualHeight, w, h);
                         w = (int)dw;
                         h = (int)dh;
@@ -316,11 +315,11 @@ namespace GifClient.ViewModels
         /// <param name="img"></param>
         public static void ExifRotate(System.Drawing.Image img)
         {
-            var r = 0x0112;
+            var orientationTagId = 0x0112;
 
-            if (!img.PropertyIdList.Contains(r))
+            if (!img.PropertyIdList.Contains(orientationTagId))
                 return;
-            var orientation = (int)BitConverter.ToUInt16(img.GetPropertyItem(r).Value, 0);
+            var orientation = (int)BitConverter.ToUInt16(img.GetPropertyItem(orientationTagId).Value, 0);
 
             RotateFlipType flipType = RotateFlipType.RotateNoneFlipNone;
 
@@ -339,7 +338,7 @@ namespace GifClient.ViewModels
             if (flipType != RotateFlipType.RotateNoneFlipNone)
                 img.RotateFlip(flipType);
 
-            img.RemovePropertyItem(r);
+            img.RemovePropertyItem(orientationTagId);
         }
 
         public void SetCWH(double w, double h)
@@ -401,8 +400,7 @@ namespace GifClient.ViewModels
                 Multiselect = true,
                 Filter = "image|*.png;*.jpg;*.jpeg;*.bmp"
             };
-            var b = ofd.ShowDialog();
-            if (!b.GetValueOrDefault())
+            if (!ofd.ShowDialog().GetValueOrDefault())
             {
                 return;
             }
@@ -499,10 +497,10 @@ namespace GifClient.ViewModels
                     ButtonText2Show = true,
                     ButtonText1 = LanguageManager.CurrentLanguage["MsgButtonText1"] as string,
                     ButtonText2 = LanguageManager.CurrentLanguage["MsgButtonText2"] as string,
-                    CloseAction = new Action(async () =>
+                    CloseAction = async () =>
                     {
                         await _dialogCoordinator.HideMetroDialogAsync(this, dialog);
-                    })
+                    }
                 };
                 dialog.Content = new Views.MsgView { DataContext = vvm };
                 await _dialogCoordinator.ShowMetroDialogAsync(this, dialog);
@@ -519,7 +517,7 @@ namespace GifClient.ViewModels
             Gm = new GModel();
             Ratio = WidthHeightRatio.Original;
             SelectedLayer.Value = initGLayer();
-            sindex = 0;
+            previewIndex = 0;
             lastDelay = 0;
         }).AddTo(Disposables);
 
@@ -536,10 +534,10 @@ namespace GifClient.ViewModels
             var dialog = new CustomDialog { DialogContentMargin = new GridLength(0), Background = System.Windows.Media.Brushes.Transparent };
             var vm = new SaveSettingViewModel
             {
-                CloseAction = new Action(async () =>
+                CloseAction = async () =>
                 {
                     await _dialogCoordinator.HideMetroDialogAsync(this, dialog);
-                })
+                }
             };
             vm.ChicunShow = Visibility.Visible;
             vm.HuazhiShow = Visibility.Visible;
@@ -554,10 +552,10 @@ namespace GifClient.ViewModels
             }
 
             var rvm = new ResultViewModel();
-            rvm.CloseAction = new Action(async () =>
+            rvm.CloseAction = async () =>
             {
                 await _dialogCoordinator.HideMetroDialogAsync(this, dialog);
-            });
+            };
             rvm.FileName = vm.FileName.Value;
             rvm.Outdir = vm.Outdir.Value;
             rvm.RunAction = () =>
@@ -590,20 +588,18 @@ namespace GifClient.ViewModels
                 {
                     fi.Directory.Create();
                 }
-                var arr = new int[] { 60, 80, 100 };
-                var quality = arr[vm.Huazhi];
-                arr = new int[] { 240, 360, 450, 480, 750, 790, 1280 };
-                var maxS = arr[vm.Chicun];
+                var quality = new int[] { 60, 80, 100 }[vm.Huazhi];
+                var maxS = new int[] { 240, 360, 450, 480, 750, 790, 1280 }[vm.Chicun];
                 if (maxS == 1280)
                 {
-                    option.Width = yanw;
-                    option.Height = yanh;
+                    option.Width = sourceWidth;
+                    option.Height = sourceHeight;
                 }
                 option.ComputeOutputSize(this.Ratio, maxS);
 
                 if (maxS == 1280)
                 {
-                    option.Zoom = Convert.ToSingle(yanh) / gm.CHeight;
+                    option.Zoom = Convert.ToSingle(sourceHeight) / gm.CHeight;
                 }
                 var gu = new ImgUtil();
                 gu.Generate(option, filename, quality, Config.Instance.TempDir);
@@ -643,12 +639,12 @@ namespace GifClient.ViewModels
             {
                 try
                 {
-                    sindex++;
-                    if (sindex >= Gm.Items.Count)
+                    previewIndex++;
+                    if (previewIndex >= Gm.Items.Count)
                     {
-                        sindex = 0;
+                        previewIndex = 0;
                     }
-                    SelectedItem = Gm.Items[sindex];
+                    SelectedItem = Gm.Items[previewIndex];
                     if (lastDelay != SelectedItem.Delay)
                     {
                         lastDelay = SelectedItem.Delay;
@@ -664,8 +660,8 @@ namespace GifClient.ViewModels
                 }
             }
         }
-        private int yanw;
-        private int yanh;
+        private int sourceWidth;
+        private int sourceHeight;
 
         private GLayer initGLayer()
         {

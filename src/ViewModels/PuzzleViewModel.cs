@@ -299,9 +299,9 @@ namespace GifClient.ViewModels
                                 ButtonText2Show = true,
                                 ButtonText1 = LanguageManager.CurrentLanguage["MsgButtonText1"] as string,
                                 ButtonText2 = LanguageManager.CurrentLanguage["MsgButtonText2"] as string,
-                                CloseAction = new Action(async () => {
+                                CloseAction = async () => {
                                     await _dialogCoordinator.HideMetroDialogAsync(this, dialog);
-                                })
+                                }
                             };
                             dialog.Content = new MsgView
                             {
@@ -341,9 +341,9 @@ namespace GifClient.ViewModels
             };
             SaveSettingViewModel vm = new SaveSettingViewModel()
             {
-                CloseAction = new Action(async () => {
+                CloseAction = async () => {
                     await _dialogCoordinator.HideMetroDialogAsync(this, dialog);
-                })
+                }
             };
             vm.ChicunShow = Visibility.Visible;
             vm.Chicuns.RemoveAt(vm.Chicuns.Count - 1);
@@ -357,12 +357,12 @@ namespace GifClient.ViewModels
             await dialog.WaitUntilUnloadedAsync();
             if (!vm.DialogResult.GetValueOrDefault()) return;
             ResultViewModel rvm = new ResultViewModel();
-            rvm.CloseAction = new Action(async () => {
+            rvm.CloseAction = async () => {
                 await _dialogCoordinator.HideMetroDialogAsync(this, dialog);
-            });
+            };
             rvm.FileName = vm.FileName.Value;
             rvm.Outdir = vm.Outdir.Value;
-            rvm.RunAction = new Action(() => {
+            rvm.RunAction = () => {
                 var layType = SelectedItem.LayoutType;
                 List<PzLayItem> lists = GetItems(SelectedItem);
                 int border = Border.Value;
@@ -426,7 +426,7 @@ namespace GifClient.ViewModels
 
                 col.EnsureIndex(x => x.CreateTime, true);
                 col.Insert(his);
-            });
+            };
             dialog.Content = new ResultView()
             {
                 DataContext = rvm

@@ -1,6 +1,4 @@
 using System;
-using System.Buffers;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -10,11 +8,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using DImage = System.Drawing.Image;
-using DPoint = System.Drawing.Point;
-using Point = System.Windows.Point;
-using Color = System.Drawing.Color;
-using Rectangle = System.Drawing.Rectangle;
 using Path = System.IO.Path;
 using Brushes = System.Windows.Media.Brushes;
 using MahApps.Metro.Controls.Dialogs;
@@ -34,12 +27,6 @@ using FFMpegCore;
 using LiteDB;
 using System.Reactive.Linq;
 using System.Threading;
-using System.Security.Cryptography.X509Certificates;
-using Prism.Ioc;
-using System.Windows.Media.Effects;
-using System.Drawing.Drawing2D;
-using System.Numerics;
-using System.Runtime.Intrinsics;
 
 namespace GifClient.ViewModels;
 
@@ -61,7 +48,7 @@ public class Video2GifViewModel : ViewModelBase
 
     private IDialogCoordinator _dialogCoordinator;
     private TimeSpan pos = TimeSpan.Zero;
-    private TimeSpan opos = TimeSpan.FromDays(1);
+    private TimeSpan shownPos = TimeSpan.FromDays(1);
     private bool init;
     private int fpsTip;
     private string fps;
@@ -190,25 +177,25 @@ public class Video2GifViewModel : ViewModelBase
 
     public async Task DropUploadAsync(DragEventArgs e)
     {
-        if (e.Data.GetData(System.Windows.DataFormats.FileDrop) is not string[] strs)
+        if (e.Data.GetData(System.Windows.DataFormats.FileDrop) is not string[] files)
         {
             return;
         }
 
-        if (strs.Length == 0)
+        if (files.Length == 0)
         {
             return;
         }
 
         var media = new[] { ".mp4", ".mov", ".avi", ".wmv" };
-        var temp = strs.Where(s => media.Contains(System.IO.Path.GetExtension(s).ToLowerInvariant())).ToList();
-        if (temp.Count == 0)
+        var videos = files.Where(s => media.Contains(System.IO.Path.GetExtension(s).ToLowerInvariant())).ToList();
+        if (videos.Count == 0)
         {
             return;
         }
 
         Loading = true;
-        await AddAsync(temp[0]);
+        await AddAsync(videos[0]);
     }
 
     public ReactiveCommand<DragEventArgs> DragEnterCmd
@@ -254,23 +241,23 @@ public class Video2GifViewModel : ViewModelBase
         var fInfo = new FileInfo(fn);
         if (fInfo.Length > 104857600)
         {
-            var dialog1 = new CustomDialog()
+            var dialog = new CustomDialog()
             {
                 DialogContentMargin = new GridLength(0),
                 Background = Brushes.Transparent
             };
-            var vm2 = new MsgViewModel()
+            var msgVm = new MsgViewModel()
             {
                 Text = LanguageManager.CurrentLanguage["VideoViptip2"] as string,
                 ButtonText2Show = true,
                 ButtonText2 = "Close",
-                CloseAction = async () => await _dialogCoordinator.HideMetroDialogAsync(this, dialog1),
+                CloseAction = async () => await _dialogCoordinator.HideMetroDialogAsync(this, dialog),
             };
-            dialog1.Content = new MsgView
+            dialog.Content = new MsgView
             {
-                DataContext = vm2
+                DataContext = msgVm
             };
-            await _dialogCoordinator.ShowMetroDialogAsync(this, dialog1);
+            await _dialogCoordinator.ShowMetroDialogAsync(this, dialog);
             Loading = false;
             return;
         }
@@ -294,7 +281,7 @@ public class Video2GifViewModel : ViewModelBase
         }
         VCont = new WriteableBitmap(MediaFile.Video.Info.FrameSize.Width, MediaFile.Video.Info.FrameSize.Height, DpiX, DpiY, System.Windows.Media.PixelFormats.Bgr24, null);
         pos = TimeSpan.Zero;
-        opos = TimeSpan.FromDays(1);
+        shownPos = TimeSpan.FromDays(1);
         resetEvent.Set();
         MaxTime = inf.Duration;
         SelectionStart = TimeSpan.Zero;
@@ -470,26 +457,26 @@ public class Video2GifViewModel : ViewModelBase
 
 
                     var quality = new int[] { 60, 80, 100 }[vm.Huazhi];
-                    var chicun = new int[] { 240, 360, 450, 480, 750,790,1280 }[vm.Chicun];
+                    var maxSide = new int[] { 240, 360, 450, 480, 750,790,1280 }[vm.Chicun];
                     //输出
-                    var outSize = vm.Chicun == 3 ? Math.Max(vWidth, vHeight) < chicun ? $"{vWidth}:{vHeight}" : vWidth < vHeight ? $"-1:{chicun}" : $"{chicun}:-1"
-                    : vWidth < vHeight ? $"-1:{chicun}" : $"{chicun}:-1";
-                    var HW = 100;//表示原图片1:1的标准
+                    var outSize = vm.Chicun == 3 ? Math.Max(vWidth, vHeight) < maxSide ? $"{vWidth}:{vHeight}" : vWidth < vHeight ? $"-1:{maxSide}" : $"{maxSide}:-1"
+                    : vWidth < vHeight ? $"-1:{maxSide}" : $"{maxSide}:-1";
+                    var centeredLogoSide = 100;//表示原图片1:1的标准
 
-                    var WH = outSize.Split(':');
+                    var outSizeParts = outSize.Split(':');
                     //调整成1:1格式
-                    if (WH[0] == "-1")
+                    if (outSizeParts[0] == "-1")
                     {
-                        HW = Convert.ToInt32(HW * (vHeight) / Convert.ToDouble(WH[1]));
+                        centeredLogoSide = Convert.ToInt32(centeredLogoSide * (vHeight) / Convert.ToDouble(outSizeParts[1]));
                     }
-                    else if (WH[1] == "-1")
+                    else if (outSizeParts[1] == "-1")
                     {
-                        HW = Convert.ToInt32(HW * (vWidth) / Convert.ToDouble(WH[0]));
+                        centeredLogoSide = Convert.ToInt32(centeredLogoSide * (vWidth) / Convert.ToDouble(outSizeParts[0]));
                     }
-                    var process1 = FFMpegArguments
+                    var gifArgs = FFMpegArguments
                     .FromFileInput(VFile.Value, true, options => options.Seek(SelectionStart).WithDuration(SelectionEnd - SelectionStart));
 
-                    var process2 = FFMpegArguments
+                    var paletteArgs = FFMpegArguments
                     .FromFileInput(VFile.Value, true, options => options.Seek(SelectionStart).WithDuration(SelectionEnd - SelectionStart));
                     //这个数组存筛选的效果
                     var ovs = new List<string>();
@@ -500,8 +487,8 @@ public class Video2GifViewModel : ViewModelBase
                         if (l.X == -10 && l.Y == -10)
                         {
                             xy = $"(W-w)/2:(H-h)/2";
-                            l.W = HW;
-                            l.H = HW;
+                            l.W = centeredLogoSide;
+                            l.H = centeredLogoSide;
                         }
                         else
                         {
@@ -516,8 +503,8 @@ public class Video2GifViewModel : ViewModelBase
                         {
                             ovs.Add($"[{index}:v]scale={Convert.ToInt32(l.W)}:{Convert.ToInt32(l.H)}[s{index}];[v{index - 1}][s{index}]overlay={xy}[v{index}]");
                         }
-                        process1 = process1.AddFileInput(l.Logo, true);
-                        process2 = process2.AddFileInput(l.Logo, true);
+                        gifArgs = gifArgs.AddFileInput(l.Logo, true);
+                        paletteArgs = paletteArgs.AddFileInput(l.Logo, true);
                         index++;
                     }
                     var outfile = Path.Combine(vm.Outdir.Value, vm.FileName.Value);
@@ -544,13 +531,13 @@ public class Video2GifViewModel : ViewModelBase
                     }
                     var filtercomplex = ovs.Count == 0 ? "-filter_complex scale=" + outSize : $"-filter_complex {String.Join(",", ovs)},[v{layers.Count}]scale={outSize}";
                     //需要先调色板
-                    var outputfile = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "GifAdvanced");
-                    var palettePath = System.IO.Path.Combine(outputfile, "palette.png");
-                    if (!Directory.Exists(outputfile))
+                    var paletteDir = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "GifAdvanced");
+                    var palettePath = System.IO.Path.Combine(paletteDir, "palette.png");
+                    if (!Directory.Exists(paletteDir))
                     {
-                        Directory.CreateDirectory(outputfile);
+                        Directory.CreateDirectory(paletteDir);
                     }
-                    process2.OutputToFile(
+                    paletteArgs.OutputToFile(
                         palettePath,
                         true,
                         options => options
@@ -559,9 +546,9 @@ public class Video2GifViewModel : ViewModelBase
                     .WithVideoBitrate(400 * quality)
                     ).ProcessAsynchronously(true).Wait();
                     //开始输出
-                    process1 = process1.AddFileInput(palettePath, false);
+                    gifArgs = gifArgs.AddFileInput(palettePath, false);
 
-                    process1
+                    gifArgs
                   .OutputToFile(
                       outfile,
                       true,
@@ -633,11 +620,11 @@ public class Video2GifViewModel : ViewModelBase
 
     private void update()
     {
-        if (pos == opos || VCont == null)
+        if (pos == shownPos || VCont == null)
         {
             return;
         }
-        opos = pos;
+        shownPos = pos;
         try
         {
             Application.Current.Dispatcher.Invoke(() =>
