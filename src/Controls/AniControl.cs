@@ -72,7 +72,6 @@ namespace GifClient.Controls
 
         private static void OnAniChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
-            var v = e.NewValue;
         }
 
 
@@ -121,7 +120,7 @@ namespace GifClient.Controls
             textLength = Text.Length;
             if (FontFamily == null || FontSize == 0)
                 return;
-            typeface = new Typeface(FontFamily, default(FontStyle), FontWeight, default(FontStretch));
+            typeface = new Typeface(FontFamily, FontStyles.Normal, FontWeight, FontStretches.Normal);
 
             var ft = new FormattedText(
                 Text,
@@ -152,19 +151,19 @@ namespace GifClient.Controls
             {
                 
                 var showText = "";
-                var tmp = index % (textLength + 1);
-                if (tmp == 0)
+                var shownLength = index % (textLength + 1);
+                if (shownLength == 0)
                 {
                     dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, 100);
                     showText = "1";
                 }
                 else
-                    showText = Text.Substring(0, tmp);
+                    showText = Text.Substring(0, shownLength);
 
                 if (index % 2 == 1)
                     showText += "|";
 
-                if (tmp == textLength)
+                if (shownLength == textLength)
                     dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, 500);
                 var formattedText = new FormattedText(
                     showText,
@@ -210,14 +209,14 @@ namespace GifClient.Controls
                 if (sel == 5)
                 {
                     formattedText.SetForegroundBrush(
-                        new SolidColorBrush(Color.FromArgb(200, (byte)230, (byte)70, (byte)182))
+                        new SolidColorBrush(Color.FromArgb(200, 230, 70, 182))
                     );
                     drawingContext.DrawText(formattedText, new Point(new Random().Next(-5, -2), 0));
                 }
 
                 drawingContext.PushClip(geometryCombine);
                 formattedText.SetForegroundBrush(
-                    new SolidColorBrush(Color.FromArgb(150, (byte)0, (byte)230, (byte)204))
+                    new SolidColorBrush(Color.FromArgb(150, 0, 230, 204))
                 );
                 drawingContext.DrawText(formattedText, new Point(tickPt[sel].X, tickPt[sel].Y));
 
@@ -250,7 +249,7 @@ namespace GifClient.Controls
                 }
                 imageBrush.RelativeTransform =
                          new TranslateTransform(40 * (index % 25), 0);
-                var formattedText1 = new FormattedText(
+                var formattedText = new FormattedText(
                     Text,
                     CultureInfo.CurrentCulture,
                     FlowDirection.LeftToRight,
@@ -258,7 +257,7 @@ namespace GifClient.Controls
                     fontsize,
                     imageBrush,
                     1);
-                drawingContext.DrawText(formattedText1, new Point(0d, 0d));
+                drawingContext.DrawText(formattedText, new Point(0d, 0d));
             }
         }
         private void DispatcherTimer_Tick(object sender, EventArgs e)
