@@ -1,16 +1,12 @@
 using GifClient.ViewModels;
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using System.Windows.Resources;
-using WPoint = System.Windows.Point;
-using Point = System.Windows.Point;
 namespace GifClient.Views
 {
     /// <summary>
@@ -26,7 +22,7 @@ namespace GifClient.Views
 
         }
 
-        private void GenerateView_SizeChanged(object sender, SizeChangedEventArgs e)
+        private void EditorView_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             vm.SetCWH(mgrid.ActualWidth, mgrid.ActualHeight);
         }
@@ -52,13 +48,13 @@ namespace GifClient.Views
             }
             if (e.VerticalChange != 0)
             {
-                double oh = (e.ExtentHeight - e.ViewportHeight) / 2;
-                vboxtt.Y = -(e.VerticalOffset - oh);
+                double centerY = (e.ExtentHeight - e.ViewportHeight) / 2;
+                vboxtt.Y = -(e.VerticalOffset - centerY);
             }
             if (e.HorizontalChange != 0)
             {
-                double ow = (e.ExtentWidth - e.ViewportWidth) / 2;
-                vboxtt.X = -(e.HorizontalOffset - ow);
+                double centerX = (e.ExtentWidth - e.ViewportWidth) / 2;
+                vboxtt.X = -(e.HorizontalOffset - centerX);
             }
         }
 
@@ -84,8 +80,7 @@ namespace GifClient.Views
 
         private void Grid_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            bool b = (bool)e.NewValue;
-            if (b)
+            if ((bool)e.NewValue)
             {
                 grid_data.Opacity = 0.01;
             }
@@ -117,26 +112,26 @@ namespace GifClient.Views
             e.Handled = !regex.IsMatch(cb.Text + e.Text);
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void ZoomIn_Click(object sender, RoutedEventArgs e)
         {
             vboxct.ScaleX = (Math.Abs(vboxct.ScaleX) + 0.1) * (vboxct.ScaleX > 0 ? 1 : -1);
             vboxct.ScaleY = (Math.Abs(vboxct.ScaleY) + 0.1) * (vboxct.ScaleY > 0 ? 1 : -1);
         }
 
-        private void Button_Click_2(object sender, RoutedEventArgs e)
+        private void ZoomOut_Click(object sender, RoutedEventArgs e)
         {
             vboxct.ScaleX = Math.Max(Math.Abs(vboxct.ScaleX) - 0.1, 0.1) * (vboxct.ScaleX > 0 ? 1 : -1);
             vboxct.ScaleY = Math.Max(Math.Abs(vboxct.ScaleY) - 0.1, 0.1) * (vboxct.ScaleY > 0 ? 1 : -1);
 
         }
 
-        private void ToggleButton_Click(object sender, RoutedEventArgs e)
+        private void FlipY_Click(object sender, RoutedEventArgs e)
         {
             vboxct.ScaleY = Math.Abs( vboxct.ScaleY )* ((sender as ToggleButton).IsChecked.GetValueOrDefault() ? -1 : 1);
             vm.FlipY = (sender as ToggleButton).IsChecked.GetValueOrDefault();
         }
 
-        private void ToggleButton_Click_1(object sender, RoutedEventArgs e)
+        private void FlipX_Click(object sender, RoutedEventArgs e)
         {
             vboxct.ScaleX = Math.Abs(vboxct.ScaleX )* ((sender as ToggleButton).IsChecked.GetValueOrDefault() ? -1 : 1);
             vm.FlipX = (sender as ToggleButton).IsChecked.GetValueOrDefault();

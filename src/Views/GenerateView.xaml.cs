@@ -40,20 +40,20 @@ public partial class GenerateView : UserControl {
         else {
             btnLeft.IsEnabled = true;
         }
-        var bl = false;
+        var atEnd = false;
         var hov=scrollViewer.HorizontalOffset;
         var vw=scrollViewer.ViewportWidth;
         var ew=scrollViewer.ExtentWidth;
         if (hov + vw == ew) {
-            bl=true;
+            atEnd=true;
         }
         else {
-            bl=false;
+            atEnd=false;
         }
         if (scrollViewer.VerticalScrollBarVisibility == ScrollBarVisibility.Disabled) {
-            bl=true;
+            atEnd=true;
         }
-        if (bl) {
+        if (atEnd) {
             btnRight.IsEnabled = false;
         }
         else {
@@ -111,7 +111,7 @@ public partial class GenerateView : UserControl {
         }
     }
 
-    private void btnx_Click(object sender, RoutedEventArgs e) {
+    private void btnZoomOut_Click(object sender, RoutedEventArgs e) {
         var rate = vboxct.ScaleX;
         rate -= 0.1;
         if(rate< 0.1) { 
@@ -121,7 +121,7 @@ public partial class GenerateView : UserControl {
         vboxct.ScaleY = rate;
     }
 
-    private void btnD_Click(object sender, RoutedEventArgs e) {
+    private void btnZoomIn_Click(object sender, RoutedEventArgs e) {
         var rate = vboxct.ScaleX;
         rate += 0.1;
         if (rate < 0.1) {

@@ -33,20 +33,20 @@ public partial class PuzzleView : UserControl {
         else {
             btnLeft.IsEnabled = true;
         }
-        var bl = false;
+        var atEnd = false;
         var hov = scrollViewer.HorizontalOffset;
         var vw = scrollViewer.ViewportWidth;
         var ew = scrollViewer.ExtentWidth;
         if (hov + vw == ew) {
-            bl = true;
+            atEnd = true;
         }
         else {
-            bl = false;
+            atEnd = false;
         }
         if (scrollViewer.VerticalScrollBarVisibility == ScrollBarVisibility.Disabled) {
-            bl = true;
+            atEnd = true;
         }
-        if (bl) {
+        if (atEnd) {
             btnRight.IsEnabled = false;
         }
         else {

@@ -11,8 +11,6 @@ namespace GifClient.Views;
 public partial class Video2GifView : UserControl
 {
     private readonly ViewModels.Video2GifViewModel vm;
-    private double dpix = 0d;
-    private double dpiy = 0d;
     public Video2GifView()
     {
         InitializeComponent();
@@ -23,13 +21,12 @@ public partial class Video2GifView : UserControl
 
     private void Grid_DragEnter(object sender, DragEventArgs e) => vm.DragEnterCmd.Execute(e);
 
-    private void GenerateView_SizeChanged(object sender, SizeChangedEventArgs e)
+    private void Video2GifView_SizeChanged(object sender, SizeChangedEventArgs e)
     {
         vm.SetCWH(this.mgrid.ActualWidth, this.mgrid.ActualHeight);
     }
 
 
-    private object obj = new object();
     private void ScrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
     {
         if (e.ExtentWidthChange > 0d || e.ExtentHeightChange > 0d)
@@ -97,11 +94,9 @@ public partial class Video2GifView : UserControl
         }
     }
 
-    private void Loaded1(object sender, RoutedEventArgs e)
+    private void Video2GifView_Loaded(object sender, RoutedEventArgs e)
     {
         (vm.DpiX, vm.DpiY) = GetDpiFromVisual(this);
-        dpix = vm.DpiX;
-        dpiy = vm.DpiY;
     }
 
     public static (double dpiX, double dpiY) GetDpiFromVisual(Visual visual)
