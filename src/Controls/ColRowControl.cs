@@ -12,7 +12,7 @@ namespace GifClient.Controls
 {
     [TemplatePart(Name = PART_Button_Add, Type = typeof(ButtonBase))]
     [TemplatePart(Name = PART_Img, Type = typeof(Image))]
-    [TemplatePart(Name = PART_Grid_Add, Type = typeof(Image))]
+    [TemplatePart(Name = PART_Grid_Add, Type = typeof(Grid))]
     [TemplatePart(Name = PART_Canvas_Img, Type = typeof(Canvas))]
     [TemplatePart(Name = PART_Geometry1, Type = typeof(RectangleGeometry))]
     [TemplatePart(Name = PART_Geometry2, Type = typeof(RectangleGeometry))]
@@ -46,7 +46,7 @@ namespace GifClient.Controls
         private PzLayItem data;
         private bool isSetImg;
 
-        private string mxy = string.Empty;
+        private string moveAxes = string.Empty;
 
         private bool isMove;
         public delegate void SelectedEvent(object sender);
@@ -92,7 +92,7 @@ namespace GifClient.Controls
             {
                 return;
             }
-            obj.SetWz();
+            obj.UpdatePlacement();
         }
         public double Scale
         {
@@ -106,7 +106,7 @@ namespace GifClient.Controls
             {
                 return;
             }
-            obj.SetWz();
+            obj.UpdatePlacement();
         }
 
         private static void OnSourcePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -129,7 +129,7 @@ namespace GifClient.Controls
                     if (!string.IsNullOrEmpty(Source))
                     {
                         addGrid.Visibility = Visibility.Hidden;
-                        SetWz();
+                        UpdatePlacement();
                     }
                 };
             }
@@ -144,7 +144,7 @@ namespace GifClient.Controls
                 else
                 {
                     addGrid.Visibility = Visibility.Hidden;
-                    SetWz();
+                    UpdatePlacement();
                 }
             }
             OnInitSource?.Invoke(!string.IsNullOrEmpty(s));
@@ -191,10 +191,10 @@ namespace GifClient.Controls
         {
             if (isSetImg)
             {
-                SetWz();
+                UpdatePlacement();
             }
         }
-        private void SetWz()
+        private void UpdatePlacement()
         {
             if (data == null)
             {
@@ -211,22 +211,22 @@ namespace GifClient.Controls
             }
             _scale = Angle % 180 == 0 ? GetScale(cw, ch, bi.PixelWidth, bi.PixelHeight) : GetScale(cw, ch, bi.PixelHeight, bi.PixelWidth);
             var s = _scale * Scale / 100;
-            var myww = bi.PixelWidth * (s);
-            var hhh = bi.PixelHeight * (s);
-            double x_geometry2 = (cw - myww) / 2.0;
-            double y_geometry2 = (ch - hhh) / 2.0;
+            var scaledWidth = bi.PixelWidth * (s);
+            var scaledHeight = bi.PixelHeight * (s);
+            double imgLeft = (cw - scaledWidth) / 2.0;
+            double imgTop = (ch - scaledHeight) / 2.0;
             isSetImg = true;
             if (Angle % 180 == 0)
             {
-                geometry1.Rect = new Rect(x_geometry2, y_geometry2, myww, hhh);
-                data.ImgX = x_geometry2;
-                data.ImgY = y_geometry2;
+                geometry1.Rect = new Rect(imgLeft, imgTop, scaledWidth, scaledHeight);
+                data.ImgX = imgLeft;
+                data.ImgY = imgTop;
             }
             else
             {
-                geometry1.Rect = new Rect((cw - hhh) / 2, (ch - myww) / 2, hhh, myww);
-                data.ImgX = (cw - hhh) / 2;
-                data.ImgY = (ch - myww) / 2;
+                geometry1.Rect = new Rect((cw - scaledHeight) / 2, (ch - scaledWidth) / 2, scaledHeight, scaledWidth);
+                data.ImgX = (cw - scaledHeight) / 2;
+                data.ImgY = (ch - scaledWidth) / 2;
             }
             geometry2.Rect = new Rect(0, 0, cw, ch);
 
@@ -239,22 +239,22 @@ namespace GifClient.Controls
             rotateTransform.Angle = Angle;
             if (geometry1.Rect.Width > geometry2.Rect.Width && geometry1.Rect.Height > geometry2.Rect.Height)
             {
-                mxy = "xy";
+                moveAxes = "xy";
             }
             else if (geometry1.Rect.Width > geometry2.Rect.Width)
             {
-                mxy = "x";
+                moveAxes = "x";
             }
             else if (geometry1.Rect.Height > geometry2.Rect.Height)
             {
-                mxy = "y";
+                moveAxes = "y";
             }
             else
             {
-                mxy = string.Empty;
+                moveAxes = string.Empty;
             }
-            Canvas.SetLeft(img, x_geometry2);
-            Canvas.SetTop(img, y_geometry2);
+            Canvas.SetLeft(img, imgLeft);
+            Canvas.SetTop(img, imgTop);
             if (data != null)
             {
                 data.ImgW = cw;
@@ -296,12 +296,12 @@ namespace GifClient.Controls
         protected override void OnPreviewMouseMove(MouseEventArgs e)
         {
             base.OnPreviewMouseMove(e);
-            if (!isSetImg || mxy == string.Empty || !isMove)
+            if (!isSetImg || moveAxes == string.Empty || !isMove)
             {
                 return;
             }
             var m = e.GetPosition(canvasImg);
-            if (mxy == "x")
+            if (moveAxes == "x")
             {
                 var vX = startPosition.X - m.X;
                 if (vX == 0)
@@ -328,7 +328,7 @@ namespace GifClient.Controls
                 Canvas.SetLeft(img, Canvas.GetLeft(img) - (vX));
                 data.ImgX = geometry1.Rect.Left;
             }
-            else if (mxy == "y")
+            else if (moveAxes == "y")
             {
                 var my = startPosition.Y - m.Y;
                 if (my == 0)
@@ -355,7 +355,7 @@ namespace GifClient.Controls
                 Canvas.SetTop(img, Canvas.GetTop(img) - (my));
                 data.ImgY = geometry1.Rect.Top;
             }
-            else if (mxy == "xy")
+            else if (moveAxes == "xy")
             {
                 Rect t = geometry1.Rect;
                 var vY = startPosition.Y - m.Y;
@@ -407,9 +407,9 @@ namespace GifClient.Controls
         }
         static double GetScale(double cWidth, double cHeight, double imgWidth, double imgHeight)
         {
-            double bl = imgHeight / imgWidth;
+            double ratio = imgHeight / imgWidth;
             double s = cHeight / imgHeight;
-            int newWidth = Convert.ToInt32(cHeight / bl);
+            int newWidth = Convert.ToInt32(cHeight / ratio);
             if (newWidth < cWidth)
             {
                 s = cWidth / imgWidth;
@@ -419,14 +419,14 @@ namespace GifClient.Controls
         }
         static (double w, double h, double X, double Y, double scale) ScaleWH(double cWidth, double cHeight, double imgWidth, double imgHeight)
         {
-            double bl = imgHeight / imgWidth;
+            double ratio = imgHeight / imgWidth;
             double s = cHeight / imgHeight;
             double chh = cHeight;
-            double newWidth = Convert.ToInt32(chh / bl);
+            double newWidth = Convert.ToInt32(chh / ratio);
             if (newWidth < cWidth)
             {
                 newWidth = cWidth;
-                chh = Convert.ToInt32(newWidth * bl);
+                chh = Convert.ToInt32(newWidth * ratio);
                 s = cWidth / imgWidth;
             }
             double X_geometry2 = (cWidth - newWidth) / 2.0;

@@ -27,7 +27,7 @@ namespace GifClient.Controls
         private Thumb rightThumb;
         private Thumb moveThumb;
         private ColumnDefinition column;
-        private Border zz;
+        private Border pointer;
         public static readonly DependencyProperty PosProperty =
         DependencyProperty.Register(
             nameof(Pos),
@@ -48,7 +48,7 @@ namespace GifClient.Controls
         }
         static void OnPosPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            (d as CropControl).UpdateZz(null);
+            (d as CropControl).UpdatePointer(null);
 
         }
         public static readonly DependencyProperty MaxProperty =
@@ -84,7 +84,7 @@ namespace GifClient.Controls
             leftThumb = GetTemplateChild(PATH_LeftThumb) as Thumb;
             rightThumb = GetTemplateChild(PATH_RightThumb) as Thumb;
             moveThumb = GetTemplateChild(PATH_MoveThumb) as Thumb;
-            zz = GetTemplateChild(PATH_ZZ) as Border;
+            pointer = GetTemplateChild(PATH_ZZ) as Border;
             leftThumb.DragDelta += HandleLeft;
             rightThumb.DragDelta += HandleRight;
             moveThumb.DragDelta += HandleMove;
@@ -101,7 +101,7 @@ namespace GifClient.Controls
                 grid.Height = hmax + 12;
 
                 SetThumbs(_prCropMask.RectInterior);
-                UpdateZz(0);
+                UpdatePointer(0);
             };
         }
         void HandleMove(object sender, DragDeltaEventArgs args)
@@ -111,7 +111,7 @@ namespace GifClient.Controls
                 return;
             }
             Rect rc = _prCropMask.RectInterior;
-            var top = rc.Top + 1 * args.VerticalChange;
+            var top = rc.Top + args.VerticalChange;
             if (top < 0)
             {
                 top = 0;
@@ -120,7 +120,7 @@ namespace GifClient.Controls
             {
                 top = hmax - rc.Height;
             }
-            var left = rc.Left + 1 * args.HorizontalChange;
+            var left = rc.Left + args.HorizontalChange;
             if (left < 0)
             {
                 left = 0;
@@ -204,21 +204,21 @@ namespace GifClient.Controls
             {
                 q = rc.Right;
             }
-            Canvas.SetLeft(zz, q);
+            Canvas.SetLeft(pointer, q);
             RaiseEvent(new RoutedEventArgs(CropChangedEvent, this));
 
         }
-        private void UpdateZz(double? v)
+        private void UpdatePointer(double? v)
         {
             try
             {
                 if (v.HasValue)
                 {
-                    Canvas.SetLeft(zz, v.Value);
+                    Canvas.SetLeft(pointer, v.Value);
                 }
                 else
                 {
-                    Canvas.SetLeft(zz, wmax * Pos / Max);
+                    Canvas.SetLeft(pointer, wmax * Pos / Max);
                 }
             }
             catch
