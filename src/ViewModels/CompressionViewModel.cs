@@ -84,11 +84,6 @@ public class CompressionViewModel : ViewModelBase
             }
         }
 
-        var d = new MahApps.Metro.Controls.Dialogs.CustomDialog()
-        {
-            DialogContentMargin = new GridLength(0),
-            Background = Brushes.Transparent,
-        };
         Loading = true;
         tokenSource = null;
 
@@ -100,23 +95,23 @@ public class CompressionViewModel : ViewModelBase
 
                 foreach (var c in Compressions)
                 {
-                    if (c.Check) continue;
+                    if (c.Done) continue;
                     if (tokenSource?.IsCancellationRequested == true) break;
                     try
                     {
                         c.State = 1;
                         c.Progress = 2;
                         int progress = 5;
-                        var selectK = Limits[c.OutSize];
-                        int limitK = Convert.ToInt32(regex.Match(selectK).Value);
-                        int lk = limitK;
-                        if (selectK.Contains("10M") || selectK.Contains("5M") || selectK.Contains("3M") || selectK.Contains("2M") || selectK.Contains("1M"))
+                        var limitText = Limits[c.OutSize];
+                        int limit = Convert.ToInt32(regex.Match(limitText).Value);
+                        int limitMb = limit;
+                        if (limitText.Contains("10M") || limitText.Contains("5M") || limitText.Contains("3M") || limitText.Contains("2M") || limitText.Contains("1M"))
                         {
-                            limitK = limitK * 1024 * 1024;
+                            limit = limit * 1024 * 1024;
                         }
                         else
                         {
-                            limitK = limitK * 1024;
+                            limit = limit * 1024;
                         }
 
                         if (!Directory.Exists(Outdir))
@@ -124,7 +119,7 @@ public class CompressionViewModel : ViewModelBase
                             Directory.CreateDirectory(Outdir);
                         }
 
-                        if (c.Length < limitK)
+                        if (c.Length < limit)
                         {
                             c.State = 2;
                             c.NewLength = c.Length;
@@ -133,7 +128,7 @@ public class CompressionViewModel : ViewModelBase
                         else
                         {
                             //先调整尺寸
-                            string ofile = Path.Combine(Outdir, Path.GetFileName(c.FileName).ToLower().Replace(".gif", $"_{lk}m.gif"));
+                            string ofile = Path.Combine(Outdir, Path.GetFileName(c.FileName).ToLower().Replace(".gif", $"_{limitMb}m.gif"));
 
                             var image = new System.Drawing.Bitmap(c.FileName);
                             var w = image.Width;
@@ -162,7 +157,7 @@ public class CompressionViewModel : ViewModelBase
                                             "--resize-method=sample"
                                         });
                                         var fi = new FileInfo(ofile);
-                                        if (fi.Exists && fi.Length < limitK)
+                                        if (fi.Exists && fi.Length < limit)
                                         {
                                             c.NewLength = fi.Length;
                                             isok = true;
@@ -201,7 +196,7 @@ public class CompressionViewModel : ViewModelBase
                                     "--resize-method=sample"
                                 });
                                 var fi = new FileInfo(ofile);
-                                if (fi.Length < limitK)
+                                if (fi.Length < limit)
                                 {
                                     c.NewLength = fi.Length;
                                     isok = true;
@@ -226,7 +221,7 @@ public class CompressionViewModel : ViewModelBase
                                 last = fi.Length;
                             }
                             //继续调整颜色
-                            int m = 8;
+                            int colorBits = 8;
                             int colors = 256;
                             while (!isok && tokenSource?.IsCancellationRequested != true)
                             {
@@ -241,9 +236,9 @@ public class CompressionViewModel : ViewModelBase
                                     lossy += 5;
                                 }
 
-                                if (m > 5)
+                                if (colorBits > 5)
                                 {
-                                    colors = Convert.ToInt32(Math.Pow(2, m--));
+                                    colors = Convert.ToInt32(Math.Pow(2, colorBits--));
                                 }
 
                                 await CMDAsync(new[]
@@ -258,7 +253,7 @@ public class CompressionViewModel : ViewModelBase
                                     ofile,
                                 });
                                 var fi = new FileInfo(ofile);
-                                if (fi.Exists && fi.Length < limitK)
+                                if (fi.Exists && fi.Length < limit)
                                 {
                                     c.NewLength = fi.Length;
                                     isok = true;
@@ -269,7 +264,7 @@ public class CompressionViewModel : ViewModelBase
                                 c.Progress = progress;
                                 if (c.LockWH || scale < 0.3)
                                 {
-                                    if (lossy >= 200 && m <= 5)
+                                    if (lossy >= 200 && colorBits <= 5)
                                     {
                                         //无法再继续压缩
                                         if (fi.Exists)
@@ -284,7 +279,7 @@ public class CompressionViewModel : ViewModelBase
                             c.State = 2;
                             c.OutFile = ofile;
                         }
-                        c.Check = true;
+                        c.Done = true;
                     }
                     catch (Exception e)
                     {
@@ -321,10 +316,10 @@ public class CompressionViewModel : ViewModelBase
         {
             foreach (var file in d.FileNames)
             {
-                var m = Add(file);
+                var compression = CreateCompression(file);
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    Compressions.Add(m);
+                    Compressions.Add(compression);
                 });
             }
         });
@@ -349,10 +344,10 @@ public class CompressionViewModel : ViewModelBase
         {
             foreach (var file in files)
             {
-                var m = Add(file);
+                var compression = CreateCompression(file);
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    Compressions.Add(m);
+                    Compressions.Add(compression);
                 });
             }
         });
@@ -414,7 +409,7 @@ public class CompressionViewModel : ViewModelBase
         })
         .AddTo(Disposables);
 
-    private Compression Add(string file)
+    private Compression CreateCompression(string file)
     {
         var f = new FileInfo(file);
         return new Compression
@@ -475,7 +470,7 @@ public class Compression : ViewModelBase
         {
             if (value != outSize)
             {
-                Check = false;
+                Done = false;
             }
             SetProperty(ref outSize, value);
             State = 0;
@@ -489,11 +484,11 @@ public class Compression : ViewModelBase
         set => SetProperty(ref newLength, value);
     }
 
-    private bool check;
-    public bool Check
+    private bool done;
+    public bool Done
     {
-        get => check;
-        set => SetProperty(ref check, value);
+        get => done;
+        set => SetProperty(ref done, value);
     }
 
     private int state;

@@ -55,7 +55,7 @@ namespace GifClient.ViewModels
         public double Resolution { get; set; }
         public Int32Rect Rect { get; set; }
 
-        public double Sz
+        public double DpiRatio
         {
             get
             {
@@ -257,9 +257,9 @@ namespace GifClient.ViewModels
         public AsyncReactiveCommand ResetCmd =>
             new AsyncReactiveCommand().WithSubscribe(() => ResetAsync(true)).AddTo(Disposables);
 
-        private async Task ResetAsync(bool check = false)
+        private async Task ResetAsync(bool confirm = false)
         {
-            if (check)
+            if (confirm)
             {
 
 

@@ -105,8 +105,8 @@ namespace GifClient.ViewModels
                 if (x == null) return;
                 if (!string.IsNullOrEmpty(layoutType))
                 {
-                    var oldpm = Pm.Items.FirstOrDefault(o => o.LayoutType == layoutType);
-                    List<PzLayItem> lists = GetItems(oldpm);
+                    var oldItem = Pm.Items.FirstOrDefault(o => o.LayoutType == layoutType);
+                    List<PzLayItem> lists = GetItems(oldItem);
                     SetItems(lists);
                 }
                 layoutType = x.LayoutType;
@@ -390,8 +390,8 @@ namespace GifClient.ViewModels
                 {
                     fileInfo.Directory.Create();
                 }
-                int[] fpsA = { 60, 80, 100 };
-                int fps = fpsA[vm.Huazhi];
+                int[] qualities = { 60, 80, 100 };
+                int quality = qualities[vm.Huazhi];
                 int[] sizes = { 240, 360, 450, 480, 750, 790, 1280 };
                 int outSize = sizes[vm.Chicun];
                 float scale = 1f;
@@ -408,19 +408,18 @@ namespace GifClient.ViewModels
                     scale = outSize / Convert.ToSingle(Pm.CHeight);
                 }
 
-                PzUtil pz = new PzUtil(opath, fps,Config.Instance.TempDir);
+                PzUtil pz = new PzUtil(opath, quality,Config.Instance.TempDir);
                 pz.Generate(width, height, layType, lists,border, color, scale);
                 string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Gifify");
                 if (!Directory.Exists(path)) Directory.CreateDirectory(path);
                 using var db = new LiteDatabase(Path.Combine(path,"data.db"));
                 var col = db.GetCollection<History>("History");
-                var opfi = new FileInfo(opath);
                 History his = new History()
                 {
                     Name = Path.GetFileNameWithoutExtension(opath),
                     Img = opath,
                     CreateTime = DateTime.Now,
-                    FileSize = opfi.Length,
+                    FileSize = new FileInfo(opath).Length,
                     Size = $"{width}x{height}"
                 };
 

@@ -8,7 +8,6 @@ using System.Windows.Media;
 using GifClient.CropServices;
 using GifClient.Ext;
 using GifClient.ViewModels;
-using Point = System.Windows.Point;
 
 namespace GifClient.Views
 {
@@ -54,44 +53,44 @@ namespace GifClient.Views
             double z = vbox.GetScaleFactor();
             if (z > 0)
             {
-                var ff = z / zoom;
+                var factor = z / zoom;
                 zoom = z;
                 var r = rec.Rect;
                 if (!r.IsEmpty)
                 {
-                    r.X *= ff;
-                    r.Y *= ff;
-                    r.Width *= ff;
-                    r.Height *= ff;
+                    r.X *= factor;
+                    r.Y *= factor;
+                    r.Width *= factor;
+                    r.Height *= factor;
                     CropService?.InitArea(r);
                 }
             }
         }
 
         private static double zoom = double.NaN;
-        private void GetRect(Rect rect)
+        private void OnCropAreaChanged(Rect rect)
         {
             if (zoom > 0)
             {
                 rec.Rect = rect;
 
-                int w = Convert.ToInt32(rect.Width / zoom * ViewModel.Sz);
-                int h = Convert.ToInt32(rect.Height / zoom * ViewModel.Sz);
-                int x = Convert.ToInt32(rect.Left / zoom * ViewModel.Sz);
-                int y = Convert.ToInt32(rect.Top / zoom * ViewModel.Sz);
+                int w = Convert.ToInt32(rect.Width / zoom * ViewModel.DpiRatio);
+                int h = Convert.ToInt32(rect.Height / zoom * ViewModel.DpiRatio);
+                int x = Convert.ToInt32(rect.Left / zoom * ViewModel.DpiRatio);
+                int y = Convert.ToInt32(rect.Top / zoom * ViewModel.DpiRatio);
                 ViewModel.Rect = new System.Windows.Int32Rect(x, y, w, h);
                 rw.Text = w.ToString();
                 rh.Text = h.ToString();
             }
         }
-        private string ow;
-        private string oh;
+        private string lastWidthText;
+        private string lastHeightText;
 
         private void img_AnimationLoaded(object sender, RoutedEventArgs e)
         {
             if (CropService == null)
             {
-                CropService = new CropService(lg, GetRect);
+                CropService = new CropService(lg, OnCropAreaChanged);
             }
 
             _ = Task.Run(async () =>
@@ -139,14 +138,14 @@ namespace GifClient.Views
             {
                 string[] s = tag.Split(':');
                 CropService?.SetRatio(Convert.ToInt32(s[0]), Convert.ToInt32(s[1]));
-                double d = Convert.ToInt32(s[0]) / Convert.ToDouble(s[1]);
+                double ratio = Convert.ToInt32(s[0]) / Convert.ToDouble(s[1]);
                 Rect r = CropService.GetCroppedArea().CroppedRectAbsolute;
                 double w = r.Width;
-                double h = w / d;
+                double h = w / ratio;
                 if (h > r.Height)
                 {
                     h = r.Height;
-                    w = h * d;
+                    w = h * ratio;
                 }
                 r.Size = new Size(w, h);
                 CropService?.InitArea(r);
@@ -166,50 +165,50 @@ namespace GifClient.Views
                 return;
             }
 
-            if (ow == box.Text)
+            if (lastWidthText == box.Text)
             {
                 return;
             }
 
-            double maxw = img.ActualWidth;
-            double min_x = ViewModel.Rect.X;
-            double maxh = img.ActualHeight;
-            double min_y = ViewModel.Rect.Y;
+            double maxWidth = img.ActualWidth;
+            double left = ViewModel.Rect.X;
+            double maxHeight = img.ActualHeight;
+            double top = ViewModel.Rect.Y;
 
             string tag = (cobRatio.SelectedItem as ComboBoxItem).Tag.ToString()!;
-            double vl = 1;
+            double size = 1;
             if (!string.IsNullOrWhiteSpace(box.Text))
             {
-                vl = Convert.ToDouble(box.Text);
+                size = Convert.ToDouble(box.Text);
             }
             Rect r = rec.Rect;
             if (tag == "0")
             {
-                if (min_x + vl > maxw)
+                if (left + size > maxWidth)
                 {
-                    box.Text = ow;
+                    box.Text = lastWidthText;
                     box.Select(box.Text.Length, 0);
                     return;
                 }
-                r.Width = vl * zoom;
+                r.Width = size * zoom;
             }
             else
             {
                 string[] s = tag.Split(':');
-                double lv = Convert.ToInt32(s[0]) / Convert.ToDouble(s[1]);
-                double _h = vl / lv;
-                if (min_y + _h > maxh)
+                double ratio = Convert.ToInt32(s[0]) / Convert.ToDouble(s[1]);
+                double height = size / ratio;
+                if (top + height > maxHeight)
                 {
-                    box.Text = ow;
+                    box.Text = lastWidthText;
                     box.Select(box.Text.Length, 0);
                     return;
                 }
-                rh.Text = Convert.ToInt32(_h).ToString();
+                rh.Text = Convert.ToInt32(height).ToString();
 
-                r.Width = vl * zoom;
-                r.Height = _h * zoom;
+                r.Width = size * zoom;
+                r.Height = height * zoom;
             }
-            ow = box.Text;
+            lastWidthText = box.Text;
 
             CropService?.InitArea(r);
         }
@@ -226,49 +225,49 @@ namespace GifClient.Views
                 box.Select(box.Text.Length, 0);
                 return;
             }
-            if (oh == box.Text)
+            if (lastHeightText == box.Text)
             {
                 return;
             }
-            double maxw = img.ActualWidth;
-            double min_x = ViewModel.Rect.X;
-            double maxh = img.ActualHeight;
-            double min_y = ViewModel.Rect.Y;
+            double maxWidth = img.ActualWidth;
+            double left = ViewModel.Rect.X;
+            double maxHeight = img.ActualHeight;
+            double top = ViewModel.Rect.Y;
 
             string tag = (cobRatio.SelectedItem as ComboBoxItem).Tag.ToString()!;
             Rect r = rec.Rect;
-            double vl = 1;
+            double size = 1;
             if (!string.IsNullOrWhiteSpace(box.Text))
             {
-                vl = Convert.ToDouble(box.Text);
+                size = Convert.ToDouble(box.Text);
             }
             if (tag == "0")
             {
-                if (min_y + vl > maxh)
+                if (top + size > maxHeight)
                 {
-                    box.Text = oh;
+                    box.Text = lastHeightText;
                     box.Select(box.Text.Length, 0);
                     return;
                 }
-                r.Height = vl * zoom;
+                r.Height = size * zoom;
             }
             else
             {
                 string[] s = tag.Split(':');
-                double lv = Convert.ToInt32(s[0]) / Convert.ToDouble(s[1]);
-                double _w = vl * lv;
-                if (min_x + _w > maxw)
+                double ratio = Convert.ToInt32(s[0]) / Convert.ToDouble(s[1]);
+                double width = size * ratio;
+                if (left + width > maxWidth)
                 {
-                    box.Text = oh;
+                    box.Text = lastHeightText;
                     box.Select(box.Text.Length, 0);
                     return;
                 }
-                rw.Text = Convert.ToInt32(_w).ToString();
+                rw.Text = Convert.ToInt32(width).ToString();
 
-                r.Height = vl * zoom;
-                r.Width = _w * zoom;
+                r.Height = size * zoom;
+                r.Width = width * zoom;
             }
-            oh = box.Text;
+            lastHeightText = box.Text;
 
             CropService?.InitArea(r);
         }
