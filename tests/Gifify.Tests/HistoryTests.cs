@@ -6,7 +6,7 @@ namespace Gifify.Tests;
 
 public class HistoryTests
 {
-    // Records written the way the save jobs write them (Generate/Crop with BsonAutoId.ObjectId, Puzzle/Video without)
+    // Records written the way the tools write them when they save (Generate/Crop with BsonAutoId.ObjectId, Puzzle/Video without)
     // are listed newest first by the history window, and DeleteCmd removes one from the list and from data.db.
     [Fact]
     public void History_lists_newest_first_and_deletes_from_list_and_file()
