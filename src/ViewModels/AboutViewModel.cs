@@ -10,12 +10,14 @@ namespace GifClient.ViewModels;
 public class AboutViewModel : ViewModelBase
 {
     public Action CloseAction { get; set; }
-    public ReactiveCommand CloseCmd => new ReactiveCommand()
+    private ReactiveCommand closeCmd;
+    public ReactiveCommand CloseCmd => closeCmd ??= new ReactiveCommand()
         .WithSubscribe(() => CloseAction?.Invoke())
         .AddTo(Disposables);
 
+    private ReactiveCommand<string> openUrlCmd;
     public ReactiveCommand<string> OpenUrlCmd =>
-        new ReactiveCommand<string>().WithSubscribe(s => { OpenUrl(s); }).AddTo(Disposables);
+        openUrlCmd ??= new ReactiveCommand<string>().WithSubscribe(s => { OpenUrl(s); }).AddTo(Disposables);
 
     private void OpenUrl(string url)
     {

@@ -93,7 +93,7 @@ public class CompressionViewModel : ViewModelBase
             try
             {
 
-                foreach (var c in Compressions)
+                foreach (var c in Compressions.ToList())
                 {
                     if (c.Done) continue;
                     if (tokenSource?.IsCancellationRequested == true) break;
@@ -298,7 +298,8 @@ public class CompressionViewModel : ViewModelBase
         await Application.Current.Dispatcher.BeginInvoke((() => { Loading = false; }));
     }
 
-    public AsyncReactiveCommand AddFileCmd => new AsyncReactiveCommand()
+    private AsyncReactiveCommand addFileCmd;
+    public AsyncReactiveCommand AddFileCmd => addFileCmd ??= new AsyncReactiveCommand()
         .WithSubscribe(AddFileAsync)
         .AddTo(Disposables);
 
@@ -326,7 +327,8 @@ public class CompressionViewModel : ViewModelBase
         Loading = false;
     }
 
-    public AsyncReactiveCommand AddFolderCmd => new AsyncReactiveCommand()
+    private AsyncReactiveCommand addFolderCmd;
+    public AsyncReactiveCommand AddFolderCmd => addFolderCmd ??= new AsyncReactiveCommand()
         .WithSubscribe(AddFolderAsync)
         .AddTo(Disposables);
 
@@ -354,7 +356,8 @@ public class CompressionViewModel : ViewModelBase
         Loading = false;
     }
 
-    public ReactiveCommand ClearCmd => new ReactiveCommand()
+    private ReactiveCommand clearCmd;
+    public ReactiveCommand ClearCmd => clearCmd ??= new ReactiveCommand()
         .WithSubscribe(() =>
         {
             try
@@ -382,7 +385,8 @@ public class CompressionViewModel : ViewModelBase
         })
         .AddTo(Disposables);
 
-    public ReactiveCommand<Compression> DeleteCmd => new ReactiveCommand<Compression>()
+    private ReactiveCommand<Compression> deleteCmd;
+    public ReactiveCommand<Compression> DeleteCmd => deleteCmd ??= new ReactiveCommand<Compression>()
         .WithSubscribe(x =>
         {
             Application.Current.Dispatcher.Invoke(() =>
@@ -392,7 +396,8 @@ public class CompressionViewModel : ViewModelBase
         })
         .AddTo(Disposables);
 
-    public ReactiveCommand<string> SelectFolderCmd => new ReactiveCommand<string>()
+    private ReactiveCommand<string> selectFolderCmd;
+    public ReactiveCommand<string> SelectFolderCmd => selectFolderCmd ??= new ReactiveCommand<string>()
         .WithSubscribe(x =>
         {
             var d = new Microsoft.Win32.OpenFolderDialog()
@@ -423,7 +428,7 @@ public class CompressionViewModel : ViewModelBase
     private async Task CMDAsync(string[] arguments)
     {
         tokenSource = new CancellationTokenSource();
-        var processPath = Directory.GetCurrentDirectory() + "\\lib\\gifsicle\\x64\\gifsicle.exe ";
+        var processPath = AppContext.BaseDirectory + "lib\\gifsicle\\x64\\gifsicle.exe ";
         try
         {
             var sb = new StringBuilder();
@@ -518,14 +523,16 @@ public class Compression : ViewModelBase
         set => SetProperty(ref progress, value);
     }
 
-    public ReactiveCommand OpenFolderCmd => new ReactiveCommand()
+    private ReactiveCommand openFolderCmd;
+    public ReactiveCommand OpenFolderCmd => openFolderCmd ??= new ReactiveCommand()
         .WithSubscribe(() =>
         {
             try { Process.Start("explorer.exe", "/select,\"" + OutFile + "\""); } catch { }
         })
         .AddTo(Disposables);
 
-    public ReactiveCommand OpenImgCmd => new ReactiveCommand()
+    private ReactiveCommand openImgCmd;
+    public ReactiveCommand OpenImgCmd => openImgCmd ??= new ReactiveCommand()
         .WithSubscribe(() =>
         {
             Process p = new Process();

@@ -61,7 +61,7 @@ namespace GifClient.ViewModels
             {
                 try
                 {
-                    return imgResolution / Resolution;
+                    return Resolution == 0 ? 0 : imgResolution / Resolution;
                 }
                 catch
                 {
@@ -70,7 +70,8 @@ namespace GifClient.ViewModels
             }
         }
 
-        public AsyncReactiveCommand<DragEventArgs> DropUploadCmd => new AsyncReactiveCommand<DragEventArgs>().WithSubscribe(async x => await DropUploadAsync(x)).AddTo(Disposables);
+        private AsyncReactiveCommand<DragEventArgs> dropUploadCmd;
+        public AsyncReactiveCommand<DragEventArgs> DropUploadCmd => dropUploadCmd ??= new AsyncReactiveCommand<DragEventArgs>().WithSubscribe(async x => await DropUploadAsync(x)).AddTo(Disposables);
 
         public async Task DropUploadAsync(DragEventArgs e)
         {
@@ -85,15 +86,16 @@ namespace GifClient.ViewModels
             {
                 return;
             }
+            var file = fileNames.First(s => media.Contains(Path.GetExtension(s).ToLowerInvariant()));
             Loading = true;
             await Task.Delay(30);
 
             await Task.Run(() =>
             {
-                GetSize(fileNames[0]);
+                GetSize(file);
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    ImagePath = fileNames[0];
+                    ImagePath = file;
                     Loading = false;
                     Init = true;
                 });
@@ -101,12 +103,14 @@ namespace GifClient.ViewModels
 
         }
 
-        public ReactiveCommand<DragEventArgs> DragEnterCmd => new ReactiveCommand<DragEventArgs>().WithSubscribe(e =>
+        private ReactiveCommand<DragEventArgs> dragEnterCmd;
+        public ReactiveCommand<DragEventArgs> DragEnterCmd => dragEnterCmd ??= new ReactiveCommand<DragEventArgs>().WithSubscribe(e =>
         {
             e.Effects = e.Data.GetDataPresent(DataFormats.FileDrop) ? DragDropEffects.Copy : DragDropEffects.None;
         }).AddTo(Disposables);
 
-        public AsyncReactiveCommand OpenGifFileCmd => new AsyncReactiveCommand().WithSubscribe(OpenGifFileAsync).AddTo(Disposables);
+        private AsyncReactiveCommand openGifFileCmd;
+        public AsyncReactiveCommand OpenGifFileCmd => openGifFileCmd ??= new AsyncReactiveCommand().WithSubscribe(OpenGifFileAsync).AddTo(Disposables);
 
         private async Task OpenGifFileAsync()
         {
@@ -148,7 +152,8 @@ namespace GifClient.ViewModels
             }
         }
 
-        public AsyncReactiveCommand SaveCmd => new AsyncReactiveCommand().WithSubscribe(SaveAsync).AddTo(Disposables);
+        private AsyncReactiveCommand saveCmd;
+        public AsyncReactiveCommand SaveCmd => saveCmd ??= new AsyncReactiveCommand().WithSubscribe(SaveAsync).AddTo(Disposables);
 
         private async Task SaveAsync()
         {
@@ -241,7 +246,7 @@ namespace GifClient.ViewModels
                     }
                 }
 
-                var result = await Instance.FinishAsync(Directory.GetCurrentDirectory() + @"\lib\gifsicle\x64\gifsicle.exe ", sb.ToString());
+                var result = await Instance.FinishAsync(AppContext.BaseDirectory + @"lib\gifsicle\x64\gifsicle.exe ", sb.ToString());
                 if (result.ExitCode != 0)
                 {
                     Console.Error.WriteLine($"command failed with exit code {result.ExitCode}: {string.Join('\n', result.ErrorData)}");
@@ -254,8 +259,9 @@ namespace GifClient.ViewModels
 
         }
 
+        private AsyncReactiveCommand resetCmd;
         public AsyncReactiveCommand ResetCmd =>
-            new AsyncReactiveCommand().WithSubscribe(() => ResetAsync(true)).AddTo(Disposables);
+            resetCmd ??= new AsyncReactiveCommand().WithSubscribe(() => ResetAsync(true)).AddTo(Disposables);
 
         private async Task ResetAsync(bool confirm = false)
         {

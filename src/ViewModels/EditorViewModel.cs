@@ -68,7 +68,8 @@ namespace GifClient.ViewModels
         //预览的翻转在旋转之外（vboxct），生成时先翻转再旋转，单向翻转时预览角度取反
         public double ShowAngle { get { return FlipX ^ FlipY ? -Angle : Angle; } }
 
-        public AsyncReactiveCommand<DragEventArgs> DropUploadCmd => new AsyncReactiveCommand<DragEventArgs>().WithSubscribe(x => DropUploadAsync(x)).AddTo(Disposables);
+        private AsyncReactiveCommand<DragEventArgs> dropUploadCmd;
+        public AsyncReactiveCommand<DragEventArgs> DropUploadCmd => dropUploadCmd ??= new AsyncReactiveCommand<DragEventArgs>().WithSubscribe(x => DropUploadAsync(x)).AddTo(Disposables);
         public async Task DropUploadAsync(DragEventArgs e)
         {
             if (e.Data.GetData(DataFormats.FileDrop) is not string[] files)
@@ -83,7 +84,8 @@ namespace GifClient.ViewModels
             await AddAsync(gif);
         }
 
-        public AsyncReactiveCommand OpenGifFileCmd => new AsyncReactiveCommand().WithSubscribe(OpenGifFileAsync).AddTo(Disposables);
+        private AsyncReactiveCommand openGifFileCmd;
+        public AsyncReactiveCommand OpenGifFileCmd => openGifFileCmd ??= new AsyncReactiveCommand().WithSubscribe(OpenGifFileAsync).AddTo(Disposables);
         private async Task OpenGifFileAsync()
         {
             var ofd = new OpenFileDialog()
@@ -179,7 +181,8 @@ namespace GifClient.ViewModels
             dispatcherTimer.Interval = TimeSpan.FromSeconds(SelectedItem.Delay);
         }
 
-        public AsyncReactiveCommand<string> ReStartCmd => new AsyncReactiveCommand<string>().WithSubscribe(async x =>
+        private AsyncReactiveCommand<string> reStartCmd;
+        public AsyncReactiveCommand<string> ReStartCmd => reStartCmd ??= new AsyncReactiveCommand<string>().WithSubscribe(async x =>
         {
             if (x != "no")
             {
@@ -212,7 +215,8 @@ namespace GifClient.ViewModels
             MaxTime = 0;
         }).AddTo(Disposables);
 
-        public AsyncReactiveCommand StartGenerateCmd => new AsyncReactiveCommand().WithSubscribe(async () =>
+        private AsyncReactiveCommand startGenerateCmd;
+        public AsyncReactiveCommand StartGenerateCmd => startGenerateCmd ??= new AsyncReactiveCommand().WithSubscribe(async () =>
         {
             var items = RangeItems();
             if (items.Count == 0)

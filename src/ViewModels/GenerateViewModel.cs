@@ -165,7 +165,8 @@ namespace GifClient.ViewModels
 
         private readonly System.Windows.Threading.DispatcherTimer dispatcherTimer = new System.Windows.Threading.DispatcherTimer();
         private double lastDelay = 2;
-        public AsyncReactiveCommand<DragEventArgs> DropUploadCmd => new AsyncReactiveCommand<DragEventArgs>().WithSubscribe(x => DropUploadAsync(x)).AddTo(Disposables);
+        private AsyncReactiveCommand<DragEventArgs> dropUploadCmd;
+        public AsyncReactiveCommand<DragEventArgs> DropUploadCmd => dropUploadCmd ??= new AsyncReactiveCommand<DragEventArgs>().WithSubscribe(x => DropUploadAsync(x)).AddTo(Disposables);
         public async Task DropUploadAsync(DragEventArgs e)
         {
             var files = e.Data.GetData(DataFormats.FileDrop) as string[];
@@ -188,11 +189,13 @@ namespace GifClient.ViewModels
             await AddAsync(imgs.ToArray());
         }
 
-        public ReactiveCommand<DragEventArgs> DragEnterCmd => new ReactiveCommand<DragEventArgs>().WithSubscribe((DragEventArgs e) =>
+        private ReactiveCommand<DragEventArgs> dragEnterCmd;
+        public ReactiveCommand<DragEventArgs> DragEnterCmd => dragEnterCmd ??= new ReactiveCommand<DragEventArgs>().WithSubscribe((DragEventArgs e) =>
         {
             e.Effects = e.Data.GetDataPresent(DataFormats.FileDrop) ? DragDropEffects.Copy : DragDropEffects.None;
         }).AddTo(Disposables);
-        public AsyncReactiveCommand OpenGifFileCmd => new AsyncReactiveCommand().WithSubscribe(OpenGifFileAsync).AddTo(Disposables);
+        private AsyncReactiveCommand openGifFileCmd;
+        public AsyncReactiveCommand OpenGifFileCmd => openGifFileCmd ??= new AsyncReactiveCommand().WithSubscribe(OpenGifFileAsync).AddTo(Disposables);
         private async Task OpenGifFileAsync()
         {
             var ofd = new OpenFileDialog()
@@ -227,7 +230,19 @@ namespace GifClient.ViewModels
                     {
                         File.Delete(dest);
                     }
-                    using var bitmap = new Bitmap(f);
+                    Bitmap loaded;
+                    try
+                    {
+                        loaded = new Bitmap(f);
+                    }
+                    catch (Exception ex)
+                    {
+                        //读不了的图片跳过，不影响后面的文件
+                        LogUtil.Error(f);
+                        LogUtil.Error(ex.ToString());
+                        continue;
+                    }
+                    using var bitmap = loaded;
                     ExifRotate(bitmap);
                     int w, h;
                     if (Math.Max(bitmap.Width, bitmap.Height) > 1280)
@@ -360,7 +375,8 @@ namespace GifClient.ViewModels
 
         private readonly object _lock = new object();
 
-        public ReactiveCommand CancelSelectLayerCmd => new ReactiveCommand().WithSubscribe(() =>
+        private ReactiveCommand cancelSelectLayerCmd;
+        public ReactiveCommand CancelSelectLayerCmd => cancelSelectLayerCmd ??= new ReactiveCommand().WithSubscribe(() =>
         {
             foreach (var item in Gm.Layers)
             {
@@ -372,7 +388,8 @@ namespace GifClient.ViewModels
             SelectedLayer.Value = initGLayer();
         }).AddTo(Disposables);
 
-        public ReactiveCommand AddTextCmd => new ReactiveCommand().WithSubscribe(() =>
+        private ReactiveCommand addTextCmd;
+        public ReactiveCommand AddTextCmd => addTextCmd ??= new ReactiveCommand().WithSubscribe(() =>
         {
             var w = 150;
             var h = 30;
@@ -393,11 +410,12 @@ namespace GifClient.ViewModels
             Gm.Layers.Add(layer);
             SelectedLayer.Value = layer;
         }).AddTo(Disposables);
-        public ReactiveCommand AddLogoCmd => new ReactiveCommand().WithSubscribe(() =>
+        private ReactiveCommand addLogoCmd;
+        public ReactiveCommand AddLogoCmd => addLogoCmd ??= new ReactiveCommand().WithSubscribe(() =>
         {
             var ofd = new OpenFileDialog()
             {
-                Multiselect = true,
+                Multiselect = false,
                 Filter = "image|*.png;*.jpg;*.jpeg;*.bmp"
             };
             if (!ofd.ShowDialog().GetValueOrDefault())
@@ -429,7 +447,8 @@ namespace GifClient.ViewModels
             SelectedLayer.Value = layer;
             Gm.Layers.Add(layer);
         }).AddTo(Disposables);
-        public ReactiveCommand<string> DeletLayerCmd => new ReactiveCommand<string>().WithSubscribe(x =>
+        private ReactiveCommand<string> deletLayerCmd;
+        public ReactiveCommand<string> DeletLayerCmd => deletLayerCmd ??= new ReactiveCommand<string>().WithSubscribe(x =>
         {
             lock (_lock)
             {
@@ -445,7 +464,8 @@ namespace GifClient.ViewModels
                 }
             }
         }).AddTo(Disposables);
-        public ReactiveCommand<GItem> DeletItemCmd => new ReactiveCommand<GItem>().WithSubscribe(x =>
+        private ReactiveCommand<GItem> deletItemCmd;
+        public ReactiveCommand<GItem> DeletItemCmd => deletItemCmd ??= new ReactiveCommand<GItem>().WithSubscribe(x =>
         {
             lock (_lock)
             {
@@ -467,7 +487,8 @@ namespace GifClient.ViewModels
             }
         }).AddTo(Disposables);
 
-        public ReactiveCommand<GItem> RotateCmd => new ReactiveCommand<GItem>().WithSubscribe(x =>
+        private ReactiveCommand<GItem> rotateCmd;
+        public ReactiveCommand<GItem> RotateCmd => rotateCmd ??= new ReactiveCommand<GItem>().WithSubscribe(x =>
         {
             using var img = new Bitmap(new MemoryStream(File.ReadAllBytes(x.FileName)));
             img.RotateFlip(RotateFlipType.Rotate90FlipNone);
@@ -477,7 +498,8 @@ namespace GifClient.ViewModels
             x.ZoomAuto(Gm.InitWidth, Gm.InitHeight);
             x.RaiseProperty(nameof(GItem.FileName));
         }).AddTo(Disposables);
-        public ReactiveCommand<GItem> CopyCmd => new ReactiveCommand<GItem>().WithSubscribe(x =>
+        private ReactiveCommand<GItem> copyCmd;
+        public ReactiveCommand<GItem> CopyCmd => copyCmd ??= new ReactiveCommand<GItem>().WithSubscribe(x =>
         {
             var dest = Path.Combine(GModel.ProjectPath, $"{Guid.NewGuid()}.png");
             File.Copy(x.FileName, dest);
@@ -485,7 +507,8 @@ namespace GifClient.ViewModels
             var index = Gm.Items.IndexOf(x);
             Gm.Items.Insert(index, item);
         }).AddTo(Disposables);
-        public AsyncReactiveCommand<string> ReStartCmd => new AsyncReactiveCommand<string>().WithSubscribe(async x =>
+        private AsyncReactiveCommand<string> reStartCmd;
+        public AsyncReactiveCommand<string> ReStartCmd => reStartCmd ??= new AsyncReactiveCommand<string>().WithSubscribe(async x =>
         {
             if (x != "no")
             {
@@ -521,7 +544,8 @@ namespace GifClient.ViewModels
             lastDelay = 0;
         }).AddTo(Disposables);
 
-        public AsyncReactiveCommand StartGenerateCmd => new AsyncReactiveCommand().WithSubscribe(async () =>
+        private AsyncReactiveCommand startGenerateCmd;
+        public AsyncReactiveCommand StartGenerateCmd => startGenerateCmd ??= new AsyncReactiveCommand().WithSubscribe(async () =>
         {
             if (!UserConfig.Instance.IsVip)
             {

@@ -33,19 +33,21 @@ namespace GifClient.ViewModels
         }
 
 
+        private ReactiveCommand closeCmd;
         public ReactiveCommand CloseCmd
         {
             get
             {
-                return new ReactiveCommand().WithSubscribe(() => { CloseAction?.Invoke(); }).AddTo(Disposables);
+                return closeCmd ??= new ReactiveCommand().WithSubscribe(() => { CloseAction?.Invoke(); }).AddTo(Disposables);
             }
         }
 
+        private ReactiveCommand<string> openFolderCmd;
         public ReactiveCommand<string> OpenFolderCmd
         {
             get
             {
-                return new ReactiveCommand<string>().WithSubscribe((s) =>
+                return openFolderCmd ??= new ReactiveCommand<string>().WithSubscribe((s) =>
                 {
                     try
                     {
@@ -60,11 +62,12 @@ namespace GifClient.ViewModels
         }
 
 
+        private ReactiveCommand<string> openImgCmd;
         public ReactiveCommand<string> OpenImgCmd
         {
             get
             {
-                return new ReactiveCommand<string>().WithSubscribe((s) =>
+                return openImgCmd ??= new ReactiveCommand<string>().WithSubscribe((s) =>
                 {
                     try
                     {
@@ -80,11 +83,12 @@ namespace GifClient.ViewModels
             }
         }
 
+        private ReactiveCommand<History> deleteCmd;
         public ReactiveCommand<History> DeleteCmd
         {
             get
             {
-                return new ReactiveCommand<History>().WithSubscribe((s) =>
+                return deleteCmd ??= new ReactiveCommand<History>().WithSubscribe((s) =>
                 {
                     try
                     {

@@ -109,7 +109,7 @@ namespace GifClient.ViewModels
                 Restart();
             }).AddTo(Disposables);
 
-            this.ObserveProperty(o => o.Email, true).Subscribe((o) =>
+            Email.Subscribe((o) =>
             {
                 ErrorTip = "";
             }).AddTo(Disposables);
@@ -172,7 +172,7 @@ namespace GifClient.ViewModels
             }, true);
             Task.Factory.StartNew(async () =>
             {
-                while (!tokenSource.IsCancellationRequested)
+                while (!source.IsCancellationRequested)
                 {
                     var result = await UrlHelp.PostJsonAsync($"{UrlHelp.BaseUrl}/api/v1/auth/social-key-login", new() { { "social_key", socialkey } });
 
@@ -204,7 +204,7 @@ namespace GifClient.ViewModels
                         {
                             DialogResult = true;
                         });
-                        tokenSource.Cancel();
+                        source.Cancel();
                         break;
                     }
                     catch
@@ -212,7 +212,7 @@ namespace GifClient.ViewModels
                         await Task.Delay(2000);
                     }
                 }
-            }, tokenSource.Token);
+            }, source.Token);
         }
 
         private async Task LoginExecuteAsync(object obj)
@@ -313,7 +313,8 @@ namespace GifClient.ViewModels
             }
             catch (Exception ex)
             {
-                Console.WriteLine("无法打开链接: " + ex.Message);
+                LogUtil.Error(ex, "无法打开链接");
+                IsFail = true;
             }
         }
 

@@ -69,11 +69,12 @@ namespace GifClient.ViewModels
          Login.EndTime = UserConfig.Instance.EndTime;
          Login.IsLogin = UserConfig.Instance.IsLogin;
       }
+      private ReactiveCommand<string?> navigateCommand;
       public ReactiveCommand<string?> NavigateCommand
       {
          get
          {
-            return new ReactiveCommand<string?>().WithSubscribe(x =>
+            return navigateCommand ??= new ReactiveCommand<string?>().WithSubscribe(x =>
             {
                Navigate(x);
             }).AddTo(Disposables);

@@ -13,16 +13,18 @@ namespace GifClient.ViewModels
             get => dialogResult;
             set => SetProperty(ref dialogResult, value);
         }
+        private ReactiveCommand closeCmd;
         public ReactiveCommand CloseCmd
         {
-            get => new ReactiveCommand().WithSubscribe(() =>
+            get => closeCmd ??= new ReactiveCommand().WithSubscribe(() =>
             {
                 DialogResult = false;
             }).AddTo(Disposables);
         }
+        private ReactiveCommand okCmd;
         public ReactiveCommand OkCmd
         {
-            get => new ReactiveCommand().WithSubscribe(() =>
+            get => okCmd ??= new ReactiveCommand().WithSubscribe(() =>
             {
                 DialogResult = true;
             }).AddTo(Disposables);

@@ -57,9 +57,10 @@ namespace GifClient.ViewModels
          MessageBroker.Default.Publish("logout");
          DialogResult = false;
       }
+      private ReactiveCommand closeCmd;
       public ReactiveCommand CloseCmd
       {
-         get => new ReactiveCommand().WithSubscribe(() =>
+         get => closeCmd ??= new ReactiveCommand().WithSubscribe(() =>
          {
             DialogResult = false;
          }).AddTo(Disposables);
@@ -113,9 +114,10 @@ namespace GifClient.ViewModels
                }
                #endregion
             }
-            catch (Exception)
+            catch (Exception e)
             {
-               Application.Current.Dispatcher.Invoke(() => DialogResult = true);
+               LogUtil.Error(e, "加载订单错误");
+               Application.Current.Dispatcher.Invoke(() => DialogResult = false);
             }
             finally
             {

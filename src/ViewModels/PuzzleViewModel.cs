@@ -178,11 +178,12 @@ namespace GifClient.ViewModels
 
         }
 
+        private AsyncReactiveCommand<DragEventArgs> dropUploadCmd;
         public AsyncReactiveCommand<DragEventArgs> DropUploadCmd
         {
             get
             {
-                return new AsyncReactiveCommand<DragEventArgs>()
+                return dropUploadCmd ??= new AsyncReactiveCommand<DragEventArgs>()
                     .WithSubscribe(x => DropUploadAsync(x))
                     .AddTo(Disposables);
             }
@@ -202,11 +203,12 @@ namespace GifClient.ViewModels
         }
 
 
+        private ReactiveCommand<DragEventArgs> dragEnterCmd;
         public ReactiveCommand<DragEventArgs> DragEnterCmd
         {
             get
             {
-                return new ReactiveCommand<DragEventArgs>()
+                return dragEnterCmd ??= new ReactiveCommand<DragEventArgs>()
                     .WithSubscribe(e =>
                     {
                         e.Effects = e.Data.GetDataPresent(DataFormats.FileDrop)
@@ -217,11 +219,12 @@ namespace GifClient.ViewModels
             }
         }
 
+        private AsyncReactiveCommand openGifFileCmd;
         public AsyncReactiveCommand OpenGifFileCmd
         {
             get
             {
-                return new AsyncReactiveCommand()
+                return openGifFileCmd ??= new AsyncReactiveCommand()
                     .WithSubscribe(OpenGifFileAsync)
                     .AddTo(Disposables);
             }
@@ -279,11 +282,12 @@ namespace GifClient.ViewModels
             Loading = false;
         }
 
+        private AsyncReactiveCommand<string> reStartCmd;
         public AsyncReactiveCommand<string> ReStartCmd
         {
             get
             {
-                return new AsyncReactiveCommand<string>()
+                return reStartCmd ??= new AsyncReactiveCommand<string>()
                     .WithSubscribe(async x=> {
                         if (x != "no")
                         {

@@ -46,11 +46,12 @@ namespace GifClient.ViewModels
                 })
                 .AddTo(Disposables);
         }
+        private AsyncReactiveCommand runCmd;
         public AsyncReactiveCommand RunCmd
         {
             get
             {
-                return new AsyncReactiveCommand()
+                return runCmd ??= new AsyncReactiveCommand()
                     .WithSubscribe(RunAsync)
                     .AddTo(Disposables);
             }
@@ -65,29 +66,32 @@ namespace GifClient.ViewModels
             OkUI = Visibility.Visible;
 
         }
+        private ReactiveCommand closeCmd;
         public ReactiveCommand CloseCmd
         {
             get
             {
-                return new ReactiveCommand()
+                return closeCmd ??= new ReactiveCommand()
                     .WithSubscribe(() => DialogResult = false)
                     .AddTo(Disposables);
             }
         }
+        private ReactiveCommand newDoCmd;
         public ReactiveCommand NewDoCmd
         {
             get
             {
-                return new ReactiveCommand()
+                return newDoCmd ??= new ReactiveCommand()
                     .WithSubscribe(() => DialogResult = true)
                     .AddTo(Disposables);
             }
         }
+        private ReactiveCommand openFolderCmd;
         public ReactiveCommand OpenFolderCmd
         {
             get
             {
-                return new ReactiveCommand()
+                return openFolderCmd ??= new ReactiveCommand()
                     .WithSubscribe(() =>
                     {
                         try

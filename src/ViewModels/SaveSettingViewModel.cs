@@ -140,8 +140,9 @@ LanguageManager.CurrentLanguage[@"ExportQualityItem3"] as string];
 
     public Action CloseAction { get; set; }
 
+    private ReactiveCommand closeCmd;
     public ReactiveCommand CloseCmd =>
-        new ReactiveCommand()
+        closeCmd ??= new ReactiveCommand()
             .WithSubscribe(() => DialogResult = false)
             .AddTo(Disposables);
     public ReactiveCommand RunCmd { get; }
@@ -154,8 +155,9 @@ LanguageManager.CurrentLanguage[@"ExportQualityItem3"] as string];
         DialogResult = true;
     }
 
+    private ReactiveCommand<string> selectPathCmd;
     public ReactiveCommand<string> SelectPathCmd =>
-        new ReactiveCommand<string>()
+        selectPathCmd ??= new ReactiveCommand<string>()
             .WithSubscribe(x =>
             {
                 var openFolderDialog = new OpenFolderDialog();

@@ -49,15 +49,17 @@ public class UpdateViewModel : ViewModelBase
     #endregion
 
     public Action CloseAction { get; set; }
+    private ReactiveCommand nowUpdateCmd;
     public ReactiveCommand NowUpdateCmd =>
-        new ReactiveCommand()
+        nowUpdateCmd ??= new ReactiveCommand()
             .WithSubscribe(() =>
             {
                 Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
             })
             .AddTo(Disposables);
+    private ReactiveCommand closeCmd;
     public ReactiveCommand CloseCmd =>
-        new ReactiveCommand()
+        closeCmd ??= new ReactiveCommand()
             .WithSubscribe(() =>
             {
                 DialogResult = false;

@@ -78,7 +78,7 @@ public class Video2GifViewModel : ViewModelBase
             {
                 //等待信号
                 resetEvent.WaitOne();
-                Task.Delay(100);
+                Task.Delay(100).Wait();
                 update();
             } while (!Disposables.IsDisposed);
         });
@@ -167,11 +167,12 @@ public class Video2GifViewModel : ViewModelBase
     public double DpiX { get; set; }
     public double DpiY { get; set; }
 
+    private AsyncReactiveCommand<DragEventArgs> dropUploadCmd;
     public AsyncReactiveCommand<DragEventArgs> DropUploadCmd
     {
         get
         {
-            return new AsyncReactiveCommand<DragEventArgs>().WithSubscribe(x => DropUploadAsync(x)).AddTo(Disposables);
+            return dropUploadCmd ??= new AsyncReactiveCommand<DragEventArgs>().WithSubscribe(x => DropUploadAsync(x)).AddTo(Disposables);
         }
     }
 
@@ -198,11 +199,12 @@ public class Video2GifViewModel : ViewModelBase
         await AddAsync(videos[0]);
     }
 
+    private ReactiveCommand<DragEventArgs> dragEnterCmd;
     public ReactiveCommand<DragEventArgs> DragEnterCmd
     {
         get
         {
-            return new ReactiveCommand<DragEventArgs>().WithSubscribe(e =>
+            return dragEnterCmd ??= new ReactiveCommand<DragEventArgs>().WithSubscribe(e =>
             {
                 e.Effects = e.Data.GetDataPresent(System.Windows.DataFormats.FileDrop)
                 ? DragDropEffects.Copy
@@ -211,11 +213,12 @@ public class Video2GifViewModel : ViewModelBase
         }
     }
 
+    private AsyncReactiveCommand openGifFileCmd;
     public AsyncReactiveCommand OpenGifFileCmd
     {
         get
         {
-            return new AsyncReactiveCommand().WithSubscribe(OpenGifFileAsync).AddTo(Disposables);
+            return openGifFileCmd ??= new AsyncReactiveCommand().WithSubscribe(OpenGifFileAsync).AddTo(Disposables);
         }
     }
 
@@ -295,16 +298,17 @@ public class Video2GifViewModel : ViewModelBase
         }
     }
 
+    private ReactiveCommand addLogoCmd;
     //添加logo
     public ReactiveCommand AddLogoCmd
     {
         get
         {
-            return new ReactiveCommand().WithSubscribe(() =>
+            return addLogoCmd ??= new ReactiveCommand().WithSubscribe(() =>
             {
                 var d = new OpenFileDialog
                 {
-                    Multiselect = true,
+                    Multiselect = false,
                     Filter = "image|*.png;*.jpg;*.jpeg;*.bmp"
                 };
 
@@ -333,11 +337,12 @@ public class Video2GifViewModel : ViewModelBase
         }
     }
 
+    private ReactiveCommand<string> deletLayerCmd;
     public ReactiveCommand<string> DeletLayerCmd
     {
         get
         {
-            return new ReactiveCommand<string>().WithSubscribe(x =>
+            return deletLayerCmd ??= new ReactiveCommand<string>().WithSubscribe(x =>
             {
                 try
                 {
@@ -349,11 +354,12 @@ public class Video2GifViewModel : ViewModelBase
         }
     }
 
+    private AsyncReactiveCommand<string> reStartCmd;
     public AsyncReactiveCommand<string> ReStartCmd
     {
         get
         {
-            return new AsyncReactiveCommand<string>().WithSubscribe(async x =>
+            return reStartCmd ??= new AsyncReactiveCommand<string>().WithSubscribe(async x =>
             {
                 if (x != "no")
                 {
@@ -397,12 +403,13 @@ public class Video2GifViewModel : ViewModelBase
         }
     }
 
+    private AsyncReactiveCommand startGenerateCmd;
     //开始合成
     public AsyncReactiveCommand StartGenerateCmd
     {
         get
         {
-            return new AsyncReactiveCommand().WithSubscribe(async () =>
+            return startGenerateCmd ??= new AsyncReactiveCommand().WithSubscribe(async () =>
             {
                 // 判断vip
                 if (!UserConfig.Instance.IsVip)
@@ -587,11 +594,12 @@ public class Video2GifViewModel : ViewModelBase
         }
     }
 
+    private ReactiveCommand cancelSelectLayerCmd;
     public ReactiveCommand CancelSelectLayerCmd
     {
         get
         {
-            return new ReactiveCommand().WithSubscribe(() =>
+            return cancelSelectLayerCmd ??= new ReactiveCommand().WithSubscribe(() =>
             {
                 foreach (var l in Layers)
                 {
@@ -630,13 +638,19 @@ public class Video2GifViewModel : ViewModelBase
             Application.Current.Dispatcher.Invoke(() =>
             {
                 VCont.Lock();
-                if (MediaFile.Video.TryGetFrame(pos, VCont.BackBuffer, VCont.BackBufferStride))
+                try
                 {
-                    VCont.AddDirtyRect(new Int32Rect(0, 0, MediaFile.Video.Info.FrameSize.Width, MediaFile.Video.Info.FrameSize.Height));
+                    if (MediaFile.Video.TryGetFrame(pos, VCont.BackBuffer, VCont.BackBufferStride))
+                    {
+                        VCont.AddDirtyRect(new Int32Rect(0, 0, MediaFile.Video.Info.FrameSize.Width, MediaFile.Video.Info.FrameSize.Height));
+                    }
                 }
-                VCont.Unlock();
+                finally
+                {
+                    VCont.Unlock();
+                }
             });
         }
-        catch { }
+        catch (Exception e) { LogUtil.Error(e, "预览错误"); }
     }
 }
