@@ -155,7 +155,7 @@ namespace GifClient.Controls
                 if (shownLength == 0)
                 {
                     dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, 100);
-                    showText = "1";
+                    showText = "";
                 }
                 else
                     showText = Text.Substring(0, shownLength);
@@ -225,7 +225,7 @@ namespace GifClient.Controls
 
                 drawingContext.Pop();
 
-                if (tickOffY[index % tickOffY.Length] == 2 || tickOffY[index %tickOffY.Length] == 4)
+                if (tickOffY[index % tickOffY.Length] != 0)
                 {
                     drawingContext.PushTransform(new TranslateTransform(7, tickOff[index % tickOff.Length]));
 

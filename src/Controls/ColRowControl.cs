@@ -278,7 +278,7 @@ namespace GifClient.Controls
         }
         protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
         {
-            base.OnMouseLeftButtonUp(e);
+            base.OnPreviewMouseLeftButtonDown(e);
             if (!isSetImg)
             {
                 return;

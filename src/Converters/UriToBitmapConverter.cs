@@ -42,8 +42,10 @@ namespace GifClient.Converters {
                     src.StreamSource = fs;
 
                     if (size != null) {
-                        // 压缩图片
-                        if (src.DecodePixelHeight > src.DecodePixelWidth) {
+                        // 压缩图片：按原图较长的一边
+                        var frame = BitmapFrame.Create(fs, BitmapCreateOptions.DelayCreation, BitmapCacheOption.None);
+                        fs.Position = 0;
+                        if (frame.PixelHeight > frame.PixelWidth) {
                             src.DecodePixelHeight = (int)size;
                         } else {
                             src.DecodePixelWidth = (int)size;

@@ -5,7 +5,7 @@ namespace GifClient.Util
     /// <summary>
     /// GIF 解码：每一帧写成当时完整的画面（png），并给出该帧的延时
     /// </summary>
-    public class GifDecoder
+    public class GifDecoder : IDisposable
     {
         private readonly string fileName;
         private readonly SKCodecFrameInfo[] frames;
@@ -43,6 +43,8 @@ namespace GifClient.Util
             }
             return frames.Length == 0 ? 0 : frames[index].Duration;
         }
+
+        public void Dispose() => last?.Dispose();
 
         private void Decode(SKCodec codec, int index, SKBitmap target)
         {

@@ -168,19 +168,19 @@ namespace GifClient.Util
                 }
                 float ox = 0;
                 float oy = 0;
-                if (shk > 0)
+                if (shk != 0)
                 {
                     int ag = lay.Angle % 90;
                     int ag2 = lay.Angle % 360;
                     if ((ag2 > 0 && ag2 <= 90) || (ag2 > 180 && ag2 <= 270))
                     {
-                        oy = Convert.ToSingle(Math.Sin(ag) * shk);
-                        ox = Convert.ToSingle(Math.Cos(ag) * shk);
+                        oy = Convert.ToSingle(Math.Sin(ag * Math.PI / 180) * shk);
+                        ox = Convert.ToSingle(Math.Cos(ag * Math.PI / 180) * shk);
                     }
                     else
                     {
-                        ox = Convert.ToSingle(Math.Sin(ag) * shk);
-                        oy = Convert.ToSingle(Math.Cos(ag) * shk);
+                        ox = Convert.ToSingle(Math.Sin(ag * Math.PI / 180) * shk);
+                        oy = Convert.ToSingle(Math.Cos(ag * Math.PI / 180) * shk);
                     }
                 }
 
@@ -317,6 +317,7 @@ namespace GifClient.Util
             DirectoryInfo tmpd = new DirectoryInfo(Path.GetTempFileName());
             var tmpdir = Path.Combine(dir, tmpd.Name.Replace(".tmp", ""));
             if (!Directory.Exists(tmpdir)) Directory.CreateDirectory(tmpdir);
+            File.Delete(tmpd.FullName);
             using (var ms = File.Create(saveFile))
             {
                 var gfile = new GifFile(ms)
@@ -380,7 +381,7 @@ namespace GifClient.Util
                                 }
                                 using (MemoryStream ns = new MemoryStream())
                                 {
-                                    bitmap.Encode(SKEncodedImageFormat.Png, quality).SaveTo(ns);
+                                    using (SKData encoded = bitmap.Encode(SKEncodedImageFormat.Png, quality)) encoded.SaveTo(ns);
                                     using (Bitmap image = new Bitmap(ns))
                                     {
                                         if (image.PixelFormat == System.Drawing.Imaging.PixelFormat.Format32bppArgb) channel = 4;
@@ -397,6 +398,7 @@ namespace GifClient.Util
                     }
                 }
             }
+            Directory.Delete(tmpdir);
         }
 
         static List<AFrame> SplitFrameBy100(List<AFrame> items)
@@ -542,9 +544,11 @@ namespace GifClient.Util
             SKRect s = default;
             paint.MeasureText(lay.Text, ref s);
             var uriSource = new Uri("pack://application:,,,/Resources/img/jb.png", UriKind.Absolute);
-            var stream=Application.GetResourceStream(uriSource).Stream;
-            paint.Shader = SKShader.CreateBitmap(SKBitmap.Decode(stream),SKShaderTileMode.Repeat, SKShaderTileMode.Repeat)
+            using var stream=Application.GetResourceStream(uriSource).Stream;
+            using var bitmap = SKBitmap.Decode(stream);
+            using var shader = SKShader.CreateBitmap(bitmap,SKShaderTileMode.Repeat, SKShaderTileMode.Repeat)
                 .WithLocalMatrix(SKMatrix.CreateTranslation(40 * (lay.Index % 25), 0));
+            paint.Shader = shader;
             canvas.Save();
             if (lay.Angle % 360 != 0)
                 canvas.RotateDegrees(lay.Angle, rc.MidX, rc.MidY);

@@ -212,7 +212,7 @@ namespace GifClient.Util
             if (item.IsGif)
             {
                 int elapsed = 0;
-                GifDecoder decoder = new GifDecoder(item.FileName);
+                using GifDecoder decoder = new GifDecoder(item.FileName);
                 for (int i = 0; i < decoder.FrameCount; i++)
                 {
                     var file = System.IO.Path.Combine(temp, Guid.NewGuid().ToString() + ".png");

@@ -71,7 +71,7 @@ namespace GifClient.Util
             }
             catch
             {
-                suffix = new Guid().ToString();
+                suffix = Guid.NewGuid().ToString();
             }
             return System.IO.Path.Combine(System.IO.Path.GetDirectoryName(name), string.Format("{0}{1}{2}", cloneNameBase, suffix, ext));
         }

@@ -116,7 +116,7 @@ namespace GifClient.ViewModels
                     var size = SKBitmap.DecodeBounds(file);
                     gifWidth = size.Width;
                     gifHeight = size.Height;
-                    var decoder = new GifDecoder(file);
+                    using var decoder = new GifDecoder(file);
                     for (int i = 0; i < decoder.FrameCount; i++)
                     {
                         var png = Path.Combine(Config.Instance.TempDir, $"{Guid.NewGuid()}.png");

@@ -18,5 +18,9 @@ public class UtilsTests
 
         File.WriteAllText(Path.Combine(dir, "Gifify-clone(3).gif"), "");
         Assert.Equal(Path.Combine(dir, "Gifify-clone(2).gif"), Utils.GetName(proposed));
+
+        // an out folder that cannot be listed (not made yet): each proposal is still a name of its own
+        var missing = Path.Combine(dir, "new", "Gifify.gif");
+        Assert.NotEqual(Utils.GetName(missing), Utils.GetName(missing));
     }
 }
