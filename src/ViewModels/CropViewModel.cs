@@ -80,13 +80,12 @@ namespace GifClient.ViewModels
                 return;
             if (fileNames.Length == 0)
                 return;
-            var extArr = fileNames.Select(s => Path.GetExtension(s).ToLowerInvariant()).ToList();
             var media = new[] { ".gif" };
-            if (extArr.Count(x => !string.IsNullOrEmpty(x) && media.Contains(Path.GetExtension(x))) == 0)
+            var file = fileNames.FirstOrDefault(s => media.Contains(Path.GetExtension(s).ToLowerInvariant()));
+            if (file == null)
             {
                 return;
             }
-            var file = fileNames.First(s => media.Contains(Path.GetExtension(s).ToLowerInvariant()));
             Loading = true;
             await Task.Delay(30);
 
